@@ -1,0 +1,163 @@
+using System;
+
+namespace WinPos.Model.Enum
+{
+    /// <summary>
+    /// Members carry no explicit values, so each one's number is its position; inserting a member
+    /// anywhere but the end renumbers every later one.
+    /// </summary>
+    public enum KkmCustomError
+    {
+        /// <summary>
+        /// ИНН чека и ККМ не совпадают
+        /// </summary>
+        IncorrectINN,
+        /// <summary>
+        /// ККМ не фискализирована
+        /// </summary>
+        KkkmNotFiscalised,
+        /// <summary>
+        /// Задача предназначена для другой ККМ
+        /// </summary>
+        NonTargetKkm,
+        /// <summary>
+        /// Не известная версия ФФД
+        /// </summary>
+        UnknownFFDVersion,
+        /// <summary>
+        /// Ошибка программы WinPos при фискализации
+        /// </summary>
+        UnknownError,
+        /// <summary>
+        /// Не заполнены обязательные данные для коррекции
+        /// </summary>
+        NotValidCorrectionData,
+        /// <summary>
+        /// Отсутствует ФН
+        /// </summary>
+        NoFNException,
+        /// <summary>
+        /// Документ не закрыт
+        /// </summary>
+        DocumentNotClosed,
+        /// <summary>
+        /// Неизвестный тип маркировки
+        /// </summary>
+        UnknowGoodsType,
+        /// <summary>
+        /// Драйвер не найден
+        /// </summary>
+        DriverNotFound,
+        /// <summary>
+        /// Телефон или почта покупателя не заполнен
+        /// </summary>
+        PhoneOrEmailNotFilled,
+        /// <summary>
+        /// Чек данной версии невозможно провести на ККМ
+        /// </summary>
+        InvalidCheckVersion,
+        /// <summary>
+        /// Ошибка чтение документа из ККМ
+        /// </summary>
+        FiscalCheckDataError,
+        /// <summary>
+        /// Ошибка преобразования маркировки. Ожидалась строка в формате Base64
+        /// </summary>
+        InvalidMartkingDataType,
+        /// <summary>
+        /// Ошибка определения значения тега 2108: пустые или неопределенные данные
+        /// </summary>
+        UndefinedMeasure,
+        /// <summary>
+        /// Смена открыта через 1С. Для предотвращения расхождения данных с 1С закройте в ней смену!
+        /// </summary>
+        ShiftIsOpenFrom1CError,
+        /// <summary>
+        /// Количество товара не может быть 0
+        /// </summary>
+        ZeroQuantityError,
+        /// <summary>
+        /// не найден код маркировки
+        /// </summary>
+        NotFoundMartkingCode,
+        /// <summary>
+        /// Маркировка не прошла проверку
+        /// </summary>
+        MarkingIsNotVald,
+        /// <summary>
+        /// Платформа ККМ Атол версии 2.5 больше не поддерживается. 
+        /// Для работы на платформе 2.5 установите Lorletia кассу версии 1.14.3.0 и ниже
+        /// с драйвером Атол версии не выше 10.10.2.0
+        /// или обновите платформу ККТ Атол 
+        /// </summary>
+        UnsupportedPlatform,
+        /// <summary>
+        /// Фискальный документ отменен. Повторите операцию
+        /// </summary>
+        DocumentHasBeenCancelled
+    }
+
+    /// <summary>
+    /// Maps each error to the text shown to the user; the wording can differ from the member's doc
+    /// comment (UnknownError and NotFoundMartkingCode read differently here).
+    /// </summary>
+    public static class KkmCustomErrorExtensions
+    {
+        /// <summary>
+        /// Every member is listed; a value outside the enum, such as a cast integer, falls through
+        /// to the fixed fallback text.
+        /// </summary>
+        public static string ToDescription(this KkmCustomError entity)
+        {
+            switch (entity)
+            {
+                case KkmCustomError.IncorrectINN:
+                    return "ИНН чека и ККМ не совпадают";
+                case KkmCustomError.KkkmNotFiscalised:
+                    return "ККМ не фискализирована";
+                case KkmCustomError.NonTargetKkm:
+                    return "Задача предназначена для другой ККМ";
+                case KkmCustomError.UnknownFFDVersion:
+                    return "Не известная версия ФФД";
+                case KkmCustomError.UnknownError:
+                    return "Ошибка программы при фискализации";
+                case KkmCustomError.NotValidCorrectionData:
+                    return "Не заполнены обязательные данные для коррекции";
+                case KkmCustomError.NoFNException:
+                    return "Отсутствует ФН";
+                case KkmCustomError.DocumentNotClosed:
+                    return "Документ не закрыт";
+                case KkmCustomError.UnknowGoodsType:
+                    return "Неизвестный тип маркировки";
+                case KkmCustomError.DriverNotFound:
+                    return "Драйвер не найден";
+                case KkmCustomError.PhoneOrEmailNotFilled:
+                    return "Телефон или электронный адрес покупателя не заполнен";
+                case KkmCustomError.InvalidCheckVersion:
+                    return "Чек данной версии невозможно провести на ККМ";
+                case KkmCustomError.FiscalCheckDataError:
+                    return "Ошибка чтение документа из ККМ";
+                case KkmCustomError.InvalidMartkingDataType:
+                    return "Ошибка преобразования маркировки. Ожидалась строка в формате Base64";
+                case KkmCustomError.UndefinedMeasure:
+                    return "Ошибка определения значения тега 2108: пустые или неопределенные данные";
+                case KkmCustomError.ShiftIsOpenFrom1CError:
+                    return "Смена открыта через 1С. Для предотвращения расхождения данных с 1С закройте в ней смену!";
+                case KkmCustomError.ZeroQuantityError:
+                    return "Количество товара не может быть 0";
+                case KkmCustomError.NotFoundMartkingCode:
+                    return "Ошибка преобразования маркировки. Не найден код маркировки";
+                case KkmCustomError.MarkingIsNotVald:
+                    return "Маркировка не прошла проверку";
+                case KkmCustomError.UnsupportedPlatform:
+                    return "Платформа ККМ Атол версии 2.5 больше не поддерживается. Для работы на платформе 2.5 установите Lorletia кассу версии 1.14.3.0 и ниже с драйвером Атол версии не выше 10.10.2.0 или обновите платформу ККТ Атол";
+                case KkmCustomError.DocumentHasBeenCancelled:
+                    return "Фискальный документ отменен. Повторите операцию.";
+            }
+
+            // Reached only for values with no case, so a newly added member prints this text until
+            // a case is added for it.
+            return "unknonw";
+        }
+    }
+}
