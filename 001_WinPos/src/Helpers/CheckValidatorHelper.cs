@@ -22,7 +22,7 @@ namespace WinPos.Helpers
             if (check.Company.Inn != null && Convert.ToInt64(check.Company.Inn) != Convert.ToInt64(inn))
             {
                 Logger.Error($"ИНН кассы {Convert.ToInt64(check.Company.Inn)} не совпадает с ИНН профиля {Convert.ToInt64(inn)}");
-                throw KKMException.KKMExceptionExtension.FromCode((int)KkmCustomError.InnKkmNotMatchInnProfileError);
+                throw KKMException.KKMExceptionExtension.FromCode((int)KkmCustomError.IncorrectINN);
             }
         }
 
@@ -32,7 +32,7 @@ namespace WinPos.Helpers
             // quantities pass.
             if (check.Positions.Count(position => position.Quantity == decimal.Zero) != 0)
             {
-                throw KKMException.KKMExceptionExtension.FromCode((int)KkmCustomError.InvalidZeroQuantity);
+                throw KKMException.KKMExceptionExtension.FromCode((int)KkmCustomError.ZeroQuantityError);
             }
         }
     }

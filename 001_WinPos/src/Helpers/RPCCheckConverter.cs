@@ -190,10 +190,10 @@ namespace WinPos.Helpers
                     check.Intent = isCorrection ? Intent.BuyCorrection : Intent.Buy;
                     break;
                 case 3:
-                    check.Intent = isCorrection ? Intent.ReturnSellCorrection : Intent.ReturnSell;
+                    check.Intent = isCorrection ? Intent.SellReturnCorrection : Intent.SellReturn;
                     break;
                 case 4:
-                    check.Intent = isCorrection ? Intent.ReturnBuyCorrection : Intent.ReturnBuy;
+                    check.Intent = isCorrection ? Intent.BuyReturnCorrection : Intent.BuyReturn;
                     break;
             }
             check.Client = new ClientV2();

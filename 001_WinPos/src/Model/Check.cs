@@ -7,7 +7,6 @@ using System.Linq;
 using WinPos.Model.Enum;
 using WinPos.Model.Entities;
 using System.Text.RegularExpressions;
-using Atol.Drivers10.Fptr;
 
 namespace WinPos.Model
 {
@@ -651,14 +650,14 @@ namespace WinPos.Model
                     ExtractClassFields(prop.GetValue(this, null));
                 }
 
-                // A list's own type never passes the assembly check above, so positions are
-                // reached only through this explicit loop. Nested objects inside each position are
-                // then handled by ExtractClassFields.
-                if (Array.Exists(collectionNames, e => e == prop.Name) && this.Positions != null)
+                // A list's own type never passes the assembly check above, so the items of each
+                // named collection are reached only through this explicit loop. Nested objects
+                // inside each item are then handled by ExtractClassFields.
+                if (Array.Exists(collectionNames, e => e == prop.Name) && prop.GetValue(this, null) is System.Collections.IEnumerable items)
                 {
-                    foreach (var position in Positions)
+                    foreach (var item in items)
                     {
-                        ExtractClassFields(position);
+                        ExtractClassFields(item);
                     }
                 }
 

@@ -1,5 +1,5 @@
 using Newtonsoft.Json;
-using WinPos.Api;
+using static WinPos.Helpers.KKMException;
 
 namespace WinPos.Model
 {

@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using System;
-using WinPos.Api;
 using WinPos.Model.Enum;
 using WinPos.Utils;
 

@@ -10,7 +10,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Windows;
 using WinPos.Helpers;
-using WinPos.Helpers.KKMException;
+using static WinPos.Helpers.KKMException;
 using WinPos.Model.Constants;
 using WinPos.Model.Entities;
 using WinPos.Model.Enum;

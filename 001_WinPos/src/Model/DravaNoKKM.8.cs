@@ -4,7 +4,7 @@ using System;
 using System.ComponentModel;
 using System.Windows;
 using WinPos.Helpers;
-using WinPos.Helpers.KKMException;
+using static WinPos.Helpers.KKMException;
 using WinPos.Model.Enum;
 
 namespace WinPos.Model

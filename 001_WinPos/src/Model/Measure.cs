@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
-using WinPos.Helpers.KKMException;
+using static WinPos.Helpers.KKMException;
 
 namespace WinPos.Model
 {

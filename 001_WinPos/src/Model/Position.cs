@@ -1,4 +1,3 @@
-using Atol.Drivers10.Fptr;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using System.Collections.Generic;

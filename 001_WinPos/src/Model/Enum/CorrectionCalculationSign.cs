@@ -3,18 +3,29 @@ using System;
 namespace WinPos.Model.Enum
 {
     /// <summary>
-    /// Values start at 1, so a zero value, as in an unset number field, matches no member.
+    /// Признак расчета
     /// </summary>
     public enum CorrectionCalculationSign
     {
-        // Приход
+        /// <summary>
+        /// 1-Приход
+        /// </summary>
         Receipt = 1,
-        // Возврат прихода
+
+        /// <summary>
+        /// 2-Возврат прихода
+        /// </summary>
         ReceiptReturn = 2,
-        // Расход
+
+        /// <summary>
+        /// 3-Расход
+        /// </summary>
         Expense = 3,
-        // Возврат расхода
-        ExpenseReturn = 4,
+
+        /// <summary>
+        /// 4-Возврат расхода
+        /// </summary>
+        ExpenseReturn = 4
     }
 
     /// <summary>

@@ -3,14 +3,19 @@ using System;
 namespace WinPos.Model.Enum
 {
     /// <summary>
-    /// Explicit values 0 and 1 are what the correction data carries.
+    /// Тип коррекции
     /// </summary>
     public enum CorrectionType
     {
-        // Самостоятельно
+        /// <summary>
+        /// 0-Самостоятельно
+        /// </summary>
         Self = 0,
-        // По предписанию
-        Forced = 1,
+
+        /// <summary>
+        /// 1-По предписанию
+        /// </summary>
+        Forced = 1
     }
 
     /// <summary>

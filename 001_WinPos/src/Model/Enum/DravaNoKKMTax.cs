@@ -2,32 +2,23 @@ using System;
 
 namespace WinPos.Model.Enum
 {
-    //Vats возможные ставки НДС
+    /// <summary>
+    /// Same names and numbers as ShtrihKKMTax, so keep the two in step. The numbers are not in rate
+    /// order (TAX_VAT22 is 11), so code should match by value, never by position or sorting.
+    /// </summary>
     public enum DravaNoKKMTax
     {
-        //НДС 20%
         TAX_VAT20 = 1,
-        //НДС 10%
         TAX_VAT10 = 2,
-        // НДС 20/120
-        TAX_VAT120 = 3,
-        // НДС 10/110
-        TAX_VAT110 = 4,
-        //НДС 0%
-        TAX_VAT0 = 5,
-        // НДС не облагается
-        TAX_NO = 6,
-        // НДС 5%
+        TAX_VAT0 = 3,
+        TAX_NO = 4,
+        TAX_VAT120 = 5,
+        TAX_VAT110 = 6,
         TAX_VAT5 = 7,
-        //НДС 7%
         TAX_VAT7 = 8,
-        // НДС 5/105
         TAX_VAT105 = 9,
-        // НДС 7/107
         TAX_VAT107 = 10,
-        // НДС 22
         TAX_VAT22 = 11,
-        // НДС 22/122
         TAX_VAT122 = 12
     }
 

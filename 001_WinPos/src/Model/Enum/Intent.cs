@@ -3,26 +3,49 @@ using System;
 namespace WinPos.Model.Enum
 {
     /// <summary>
-    /// "Назначение документа"
+    /// Тип документа
     /// </summary>
     public enum Intent
     {
-        // Чек прихода
-        Sell,
-        // Чек возврата прихода
-        SellReturn,
-        // Чек расхода
-        Buy,
-        // Чек возврата расхода
-        BuyReturn,
-        // Чек коррекции прихода
-        SellCorrection,
-        // Чек коррекции возврата прихода
-        SellReturnCorrection,
-        // Чек коррекции расхода
-        BuyCorrection,
-        // Чек коррекции возврата расхода
-        BuyReturnCorrection
+        /// <summary>
+        /// 1-Продажа
+        /// </summary>
+        Sell = 1,
+
+        /// <summary>
+        /// 2-Возврат продажи
+        /// </summary>
+        SellReturn = 2,
+
+        /// <summary>
+        /// 4-Покупка
+        /// </summary>
+        Buy = 4,
+
+        /// <summary>
+        /// 5-Возврат покупки
+        /// </summary>
+        BuyReturn = 5,
+
+        /// <summary>
+        /// Чек коррекции для Продажи
+        /// </summary>
+        SellCorrection = 7,
+
+        /// <summary>
+        /// Чек коррекции для возврата продажи 
+        /// </summary>
+        SellReturnCorrection = 8,
+
+        /// <summary>
+        /// Чек коррекции для Покупки
+        /// </summary>
+        BuyCorrection = 9,
+
+        /// <summary>
+        /// Чек коррекции для возврата покупки 
+        /// </summary>
+        BuyReturnCorrection = 10
     }
 
     /// <summary>

@@ -3,98 +3,33 @@ using System;
 namespace WinPos.Model.Enum
 {
     /// <summary>
-    /// Members carry no explicit values, so each one's number is its position; inserting a member
-    /// anywhere but the end renumbers every later one.
+    /// Application error codes, all negative and consecutive from -10000 down to -10021. A new code
+    /// should take the next free value, -10022, so existing numbers keep their meaning.
     /// </summary>
     public enum KkmCustomError
     {
-        /// <summary>
-        /// ИНН чека и ККМ не совпадают
-        /// </summary>
-        IncorrectINN,
-        /// <summary>
-        /// ККМ не фискализирована
-        /// </summary>
-        KkkmNotFiscalised,
-        /// <summary>
-        /// Задача предназначена для другой ККМ
-        /// </summary>
-        NonTargetKkm,
-        /// <summary>
-        /// Не известная версия ФФД
-        /// </summary>
-        UnknownFFDVersion,
-        /// <summary>
-        /// Ошибка программы WinPos при фискализации
-        /// </summary>
-        UnknownError,
-        /// <summary>
-        /// Не заполнены обязательные данные для коррекции
-        /// </summary>
-        NotValidCorrectionData,
-        /// <summary>
-        /// Отсутствует ФН
-        /// </summary>
-        NoFNException,
-        /// <summary>
-        /// Документ не закрыт
-        /// </summary>
-        DocumentNotClosed,
-        /// <summary>
-        /// Неизвестный тип маркировки
-        /// </summary>
-        UnknowGoodsType,
-        /// <summary>
-        /// Драйвер не найден
-        /// </summary>
-        DriverNotFound,
-        /// <summary>
-        /// Телефон или почта покупателя не заполнен
-        /// </summary>
-        PhoneOrEmailNotFilled,
-        /// <summary>
-        /// Чек данной версии невозможно провести на ККМ
-        /// </summary>
-        InvalidCheckVersion,
-        /// <summary>
-        /// Ошибка чтение документа из ККМ
-        /// </summary>
-        FiscalCheckDataError,
-        /// <summary>
-        /// Ошибка преобразования маркировки. Ожидалась строка в формате Base64
-        /// </summary>
-        InvalidMartkingDataType,
-        /// <summary>
-        /// Ошибка определения значения тега 2108: пустые или неопределенные данные
-        /// </summary>
-        UndefinedMeasure,
-        /// <summary>
-        /// Смена открыта через 1С. Для предотвращения расхождения данных с 1С закройте в ней смену!
-        /// </summary>
-        ShiftIsOpenFrom1CError,
-        /// <summary>
-        /// Количество товара не может быть 0
-        /// </summary>
-        ZeroQuantityError,
-        /// <summary>
-        /// не найден код маркировки
-        /// </summary>
-        NotFoundMartkingCode,
-        /// <summary>
-        /// Маркировка не прошла проверку
-        /// </summary>
-        MarkingIsNotVald,
-        /// <summary>
-        /// Платформа ККМ Атол версии 2.5 больше не поддерживается. 
-        /// Для работы на платформе 2.5 установите Lorletia кассу версии 1.14.3.0 и ниже
-        /// с драйвером Атол версии не выше 10.10.2.0
-        /// или обновите платформу ККТ Атол 
-        /// </summary>
-        UnsupportedPlatform,
-        /// <summary>
-        /// Фискальный документ отменен. Повторите операцию
-        /// </summary>
-        DocumentHasBeenCancelled
+        IncorrectINN = -10000,
+        KkkmNotFiscalised = -10001,
+        NonTargetKkm = -10002,
+        UnknownFFDVersion = -10003,
+        UnknownError = -10004,
+        NotValidCorrectionData = -10005,
+        NoFNException = -10006,
+        DocumentNotClosed = -10007,
+        UnknowGoodsType = -10008,
+        IncorrectTag1008 = -10009,
+        DriverNotFound = -10010,
+        PhoneOrEmailNotFilled = -10011,
+        InvalidCheckVersion = -10012,
+        FiscalCheckDataError = -10013,
+        InvalidMartkingDataType = -10014,
+        UndefinedMeasure = -10015,
+        ShiftIsOpenFrom1CError = -10016,
+        ZeroQuantityError = -10017,
+        NotFoundMartkingCode = -10018,
+        MarkingIsNotVald = -10019,
+        UnsupportedPlatform = -10020,
+        DocumentHasBeenCancelled = -10021
     }
 
     /// <summary>

@@ -1,26 +1,48 @@
+using System.Runtime.Serialization;
 using System;
 
 namespace WinPos.Model.Enum
 {
     /// <summary>
-    /// Признак агента по предмету расчета
+    /// Типы агентов
     /// </summary>
     public enum NumberAgentType
     {
         /// <summary>
-        /// Values are single bits (1, 2, 4 ... 64) so they can be combined in one field.
+        /// Банковский платежный агент
         /// </summary>
-        BankPaymentAgent = 1,
+        [EnumMember(Value = "bank_payment_agent")]
+        BankPaymentAgent = 0,
+        /// <summary>
+        /// Банковский платежный субагент
+        /// </summary>
+        [EnumMember(Value = "bank_payment_subagent")]
         BankPaymentSubagent = 2,
-        // Платежный агент:ФФД>=1.05
+        /// <summary>
+        /// Платежный агент
+        /// </summary>
+        [EnumMember(Value = "payment_agent")]
         PaymentAgent = 4,
-        //Платежный субагент
+        /// <summary>
+        /// Платежный суагент
+        /// </summary>
+        [EnumMember(Value = "payment_subagent")]
         PaymentSubagent = 8,
-        //Поверенный
+        /// <summary>
+        /// Поверенный
+        /// </summary>
+        [EnumMember(Value = "solicitor")]
         Solicitor = 16,
-        //Комиссионер
+        /// <summary>
+        /// Комиссионер
+        /// </summary>
+        [EnumMember(Value = "commissionaire")]
         Commissionaire = 32,
-        Agent = 64,
+        /// <summary>
+        /// Агент
+        /// </summary>
+        [EnumMember(Value = "agent")]
+        Agent = 64
     }
 
     /// <summary>

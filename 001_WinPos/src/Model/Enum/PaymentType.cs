@@ -1,18 +1,34 @@
+using System.Runtime.Serialization;
 using System;
 
 namespace WinPos.Model.Enum
 {
     /// <summary>
-    /// Members carry no explicit values, so order defines the numbers 0 to 4; reordering changes
-    /// stored or sent values.
+    /// Тип типы оплаты
     /// </summary>
     public enum PaymentType
     {
-        Cash,
-        Card,
-        Prepayment,
-        Credit,
-        CounterProvisioning
+        /// <summary>
+        /// Наличными
+        /// </summary>
+        Cash = 0,
+        /// <summary>
+        /// Безналичными
+        /// </summary>
+        Card = 1,
+        /// <summary>
+        /// Предварительная оплата (аванс).
+        /// </summary>
+        Prepayment = 2,
+        /// <summary>
+        /// Постоплата (кредит)
+        /// </summary>
+        Credit = 3,
+        /// <summary>
+        /// 	Иная форма оплаты (встречное предоставление)
+        /// </summary>
+        [EnumMember(Value = "counter_provisioning")]
+        CounterProvisioning = 5
     }
 
     /// <summary>

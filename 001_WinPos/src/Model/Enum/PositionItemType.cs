@@ -1,77 +1,190 @@
+using System.Runtime.Serialization;
 using System;
 
 namespace WinPos.Model.Enum
 {
     /// <summary>
-    /// Values are explicit and have a gap: 28 and 29 are unused, and 30 to 33 cover marked goods
-    /// with or without a code.
+    /// Признак предмета расчета
     /// </summary>
     public enum PositionItemType
     {
-        //товар, за исключением подакцизного товара
+        /// <summary>
+        /// Товар
+        /// </summary>
         Product = 1,
-        //подакцизный товар
+
+        /// <summary>
+        /// Подакцизный товар
+        /// </summary>
+        [EnumMember(Value = "product_practical")]
         ProductPractical = 2,
-        //работа
+
+        /// <summary>
+        /// Работа
+        /// </summary>
         Work = 3,
-        //услуга
+
+        /// <summary>
+        /// Услуга
+        /// </summary>
         Service = 4,
-        //ставка азартной игры
+
+        /// <summary>
+        /// 	Ставка азартной игры
+        /// </summary>
+        [EnumMember(Value = "gambling_bet")]
         GamblingBet = 5,
-        //выигрыш азартной игры
+
+        /// <summary>
+        /// выигрыш азартной игры
+        /// </summary>
+        [EnumMember(Value = "gambling_win")]
         GamblingWin = 6,
-        //денежные средства при реализации лотерейных билетов, электронных лотерейных билетов, приеме лотерейных ставок при осушествлении деятельности по проведению лотерей
+
+        /// <summary>
+        /// Лотерейный билет
+        /// </summary>
+        [EnumMember(Value = "lottery_bet")]
         LotteryBet = 7,
-        //выигрыш лотереи
+
+        /// <summary>
+        /// Выигрыш лотереи
+        /// </summary>
+        [EnumMember(Value = "lottery_win")]
         LotteryWin = 8,
-        //предоставление результатов интелектуальной деятельности или средств индивидуализации
+
+        /// <summary>
+        /// РИД
+        /// </summary>
         Rid = 9,
-        //Платеж (Аванс, задаток, предоплата, кредит)
+
+        /// <summary>
+        /// платеж
+        /// </summary>
         Payment = 10,
-        //агенсткое вознаграждение
+
+        /// <summary>
+        /// Агентское вознаграждение
+        /// </summary>
         Commission = 11,
-        //Составной предмет расчета
+
+        /// <summary>
+        /// Несколько вариантов
+        /// </summary>
         Composite = 12,
-        //Иной предмет расчета
+
+        /// <summary>
+        /// Pay has the same value as Composite (12), so the two compare equal. Turning 12 back into
+        /// a name, as ToString or a string-writing JSON converter does, may give either name.
+        /// </summary>
+        Pay = 12,
+
+        /// <summary>
+        /// 	Иной предмет расчета
+        /// </summary>
         Other = 13,
-        //передача имущественных прав
+
+        /// <summary>
+        /// Имущественное право
+        /// </summary>
+        [EnumMember(Value = "property_right")]
         PropertyRight = 14,
-        //внереализационный доход
+
+        /// <summary>
+        /// 	Внереализационный доход
+        /// </summary>
+        [EnumMember(Value = "non_operating")]
         NonOperatingGain = 15,
-        //Страховые взносы
+
+        /// <summary>
+        /// Страховые взносы
+        /// </summary>
+        [EnumMember(Value = "insurance")]
         InsurancePremium = 16,
-        //торговый сбор
+
+        /// <summary>
+        /// Торговый сбор
+        /// </summary>
+        [EnumMember(Value = "sales_tax")]
         SalesTax = 17,
-        //Курортный сбор
+
+        /// <summary>
+        /// Курортный сбор
+        /// </summary>
+        [EnumMember(Value = "resort_fee")]
         ResortFee = 18,
-        //залог
+
+        /// <summary>
+        /// 	Залог
+        /// </summary>
+        [EnumMember(Value = "deposit")]
         Pledge = 19,
 
-        //расход
+        /// <summary>
+        /// 	Расход
+        /// </summary>
         Consumption = 20,
 
-        //Страховые взносы ИП за себя
+        /// <summary>
+        /// Взносы на обязательное пенсионное страхование ИП
+        /// </summary>
+        [EnumMember(Value = "sole_proprietor_cpi_contributins")]
         SoleProprietorCPIContributions = 21,
-        //КБК15 Страховые взносы на ОПС
+
+        /// <summary>
+        /// Взносы на обязательное пенсионное страхование
+        /// </summary>
+        [EnumMember(Value = "cpi_contributins")]
         CpiContributions = 22,
-        //КБК16 Страховые взносы ИП за себя на ОМС
+
+        /// <summary>
+        /// Взносы на обязательное медицинское страхование ИП
+        /// </summary>
+        [EnumMember(Value = "sole_proprietor_cmi_contributins")]
         SoleProprietorCMIContributions = 23,
-        //КБК17 Страховые взносы на ОМС
+
+        /// <summary>
+        /// Взносы на обязательное медицинское страхование
+        /// </summary>
+        [EnumMember(Value = "cmi_contributins")]
         CmiContributions = 24,
-        //КБК18 Страховые взносы на ОСС
+
+        /// <summary>
+        /// Взносы на обязательное социальное страхование
+        /// </summary>
+        [EnumMember(Value = "csi_contributins")]
         CsiContributions = 25,
 
-        //платёж казино
+        /// <summary>
+        /// Платеж казино
+        /// </summary>
+        [EnumMember(Value = "casino_payment")]
         CasinoPayment = 26,
-        //Выдача денежных средств
+
+        /// <summary>
+        /// 	Выдача денежных средств платежным агентом в рамках операций платежного агента
+        /// </summary>
+        [EnumMember(Value = "payment_of_the_money")]
         Output_of_funds = 27,
-        //АТНМ
+
+        /// <summary>
+        /// АТНМ, алкогольная продукция с долей этилового спирта менее 15 процент
+        /// </summary>
         Atnm = 30,
-        //АТМ
+
+        /// <summary>
+        /// Алкогольная продукция с долей этилового спирта более 15 процентов
+        /// </summary>
         Atm = 31,
-        //ТНМ
+
+        /// <summary>
+        /// Табачная продукция
+        /// </summary>
         Tnm = 32,
-        //ТМ
+
+        /// <summary>
+        /// Табак
+        /// </summary>
         Tm = 33
     }
 

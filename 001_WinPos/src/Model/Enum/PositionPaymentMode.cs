@@ -1,26 +1,53 @@
+using System.Runtime.Serialization;
 using System;
 
 namespace WinPos.Model.Enum
 {
     /// <summary>
-    /// Values start at 1; 0, which the fiscal string sends for an undefined method, matches no
-    /// member.
+    /// Признак способа расчета
     /// </summary>
     public enum PositionPaymentMode
     {
-        // полная предварительная оплата до момента передачи предмета расчета
+        /// <summary>
+        /// Полная предварительная оплата до момента передачи предмета расчета
+        /// </summary>
+        [EnumMember(Value = "pre_payment_full")]
         PrePaymentFull = 1,
-        // частичная предварительная оплата до момента передачи предмета расчета
+
+        /// <summary>
+        /// Частичная предварительная оплата до момента передачи предмета расчета
+        /// </summary>
+        [EnumMember(Value = "pre_payment_part")]
         PrePaymentPart = 2,
-        // полная оплата, в том числе с учетом аванса (предварительной оплаты) в момент передачи предмета расчета
-        FullPayment = 3,
-        // аванс
-        Advance = 4,
-        // частичная оплата предмета расчета в момент его передачи с последующей оплатой в кредит
+
+        /// <summary>
+        /// 	Аванс
+        /// </summary>
+        [EnumMember(Value = "advance")]
+        Advance = 3,
+
+        /// <summary>
+        /// Полная оплата, в том числе с учетом аванса (предварительной оплаты) в момент передачи предмета расчета
+        /// </summary>
+        [EnumMember(Value = "full_payment")]
+        FullPayment = 4,
+
+        /// <summary>
+        /// Частичная оплата предмета расчета в момент его передачи с последующей оплатой в кредит
+        /// </summary>
+        [EnumMember(Value = "credit_part")]
         CreditPart = 5,
-        // передача предмета расчета без его оплаты в момент его передачи с последующей оплатой в кредит
+
+        /// <summary>
+        /// Передача предмета расчета без его оплаты в момент его передачи с последующей оплатой в кредит
+        /// </summary>
+        [EnumMember(Value = "credit")]
         Credit = 6,
-        // оплата предмета расчета после его передачи с оплатой в кредит (оплата кредита)
+
+        /// <summary>
+        /// Оплата предмета расчета после его передачи с оплатой в кредит
+        /// </summary>
+        [EnumMember(Value = "credit_pay")]
         CreditPay = 7
     }
 

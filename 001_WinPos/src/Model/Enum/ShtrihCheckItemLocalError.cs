@@ -3,24 +3,15 @@ using System;
 namespace WinPos.Model.Enum
 {
     /// <summary>
-    /// Ошибка локальной проверки
+    /// Explicit values 0–4. Verified is 0 and therefore also the default.
     /// </summary>
     public enum ShtrihCheckItemLocalError
     {
-        // КМ проверен в ФН
         Verified = 0,
-
-        // КМ данного типа не подлежит проверки в ФН
         IsNotSubjectToVerification = 1,
-
-        // ФН не содержит ключ проверки кода этого КМ
         FNNotVerificationKey = 2,
-
-        // Проверка невозможна, т.к. отсутствуют идентификаторы применения GS1 91 и/или 92 или их формат неверный
         CheckingIsNotPossible = 3,
-
-        // Внутренняя ошибка в ФН при проверке КМ
-        FNInternalError = 4
+        FNInternalError = 4,
     }
 
     /// <summary>

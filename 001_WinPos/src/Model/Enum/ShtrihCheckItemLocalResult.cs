@@ -3,26 +3,14 @@ using System;
 namespace WinPos.Model.Enum
 {
     /// <summary>
-    /// Результат проверки локального кода КМ
+    /// NoCheckWasPerformed is 0, so an unset result reads as no check rather than as a verdict.
     /// </summary>
     public enum ShtrihCheckItemLocalResult
     {
-        /// <summary>
-        /// Проверка не проводилась для симметричной криптографической системы
-        /// </summary>
-        NoCheckWasPerformed = -1,
-        /// <summary>
-        /// Код маркировки проверен, достоверный
-        /// </summary>
-        Reliable = 0,
-        /// <summary>
-        /// Код маркировки проверен, недостоверный
-        /// </summary>
-        UnReliable = 1,
-        /// <summary>
-        /// Проверка не проводилась (симметричная криптографическая система, но в ФН-М нет ключа с идентификатором КПКИЗ.ид)
-        /// </summary>
-        FNMNoKey = 2
+        NoCheckWasPerformed = 0x0,
+        Reliable = 0x1,
+        UnReliable = 0x2,
+        FNMNoKey = 0x3,
     }
 
     /// <summary>

@@ -3,54 +3,22 @@ using System;
 namespace WinPos.Model.Enum
 {
     /// <summary>
-    /// Вид товара (тип представления маркировки штриходом)
+    /// Sixteen-bit codes in no numeric order. Unknown (0) is the default. A code not listed casts
+    /// to an unnamed value, not to Unknown.
     /// </summary>
     public enum ShtrihMarkingType
     {
-        /// <summary>
-        /// Нераспознанный вид товара
-        /// </summary>
-        Unknown = 0,
-        /// <summary>
-        /// EAN-18, UPC-E
-        /// </summary>
-        EAN8 = 1,
-        /// <summary>
-        /// EAN-13, UPC-A
-        /// </summary>
-        EAN13 = 2,
-        /// <summary>
-        /// ITF-14
-        /// </summary>
-        ITF14 = 3,
-        /// <summary>
-        /// GS1 Data Matrix или Data Matrix маркировки
-        /// </summary>
-        GS1M = 4,
-        /// <summary>
-        /// ОСУ EAN-8
-        /// </summary>
-        OSU_EAN8 = 5,
-        /// <summary>
-        /// ОСУ EAN-13
-        /// </summary>
-        OSU_EAN13 = 6,
-        /// <summary>
-        /// ОСУ GTIN ITF14
-        /// </summary>
-        OSU_GTIN_ITF14 = 7,
-        /// <summary>
-        /// Средства идентификации (RF метка) мехового изделия
-        /// </summary>
-        RF_mark = 8,
-        /// <summary>
-        /// Кодировка ЕГАИС 2.0 в формате PDF417
-        /// </summary>
-        EGAIS20 = 9,
-        /// <summary>
-        /// Кодировка ЕГАИС 3.0 в формате Data Matrix
-        /// </summary>
-        EGAIS30 = 10
+        Unknown = 0x0,
+        EAN8 = 0x4508,
+        EAN13 = 0x450D,
+        ITF14 = 0x490E,
+        GS1M = 0x444D,
+        OSU_EAN8 = 0x4F08,
+        OSU_EAN13 = 0xB937,
+        OSU_GTIN_ITF14 = 0xB938,
+        RF_mark = 0x5246,
+        EGAIS20 = 0xC514,
+        EGAIS30 = 0xC51E,
     }
 
     /// <summary>

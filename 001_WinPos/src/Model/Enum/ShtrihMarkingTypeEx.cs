@@ -3,26 +3,14 @@ using System;
 namespace WinPos.Model.Enum
 {
     /// <summary>
-    /// Расширенные типы маркировок
+    /// Explicit values 0–3. KM88 is 0 and therefore the default.
     /// </summary>
     public enum ShtrihMarkingTypeEx
     {
-        /// <summary>
-        /// КМ-88
-        /// </summary>
         KM88 = 0,
-        /// <summary>
-        /// Симметричный
-        /// </summary>
         Symmetrical = 1,
-        /// <summary>
-        /// Табачный
-        /// </summary>
         Tobacco = 2,
-        /// <summary>
-        /// КМ-44
-        /// </summary>
-        KM44 = 3
+        KM44 = 3,
     }
 
     /// <summary>
