@@ -25,6 +25,7 @@ namespace WinPos
 
             MainWindow = new MainWindow();
             MainWindow.Show();
+            Helpers.UpdaterHelper.GetInstance();
         }
 
         private void OnExit(object sender, ExitEventArgs e)

@@ -5,6 +5,8 @@ namespace WinPos.StyleableWindow
 {
     internal static class NativeMethods
     {
+        internal const uint WM_SYSCOMMAND = 0x0112;
+        internal const uint TPM_RETURNCMD = 0x0100;
         /// <summary>
         /// With bRevert false, returns the window menu handle for use. With true, resets the menu
         /// to its default.
