@@ -94,6 +94,9 @@ namespace WinPos.Tests
             Assert.Equal(1200m, position.Total);
             Assert.Equal(PaymentType.Card, Assert.Single(check.Payments).Type);
 
+            package.Parameters.PaymentType = 3;
+            Assert.Equal(Intent.SellReturnCorrection, RPCCheckConverter.ConvertCheck(11, package).Intent);
+
             package.Parameters.PaymentType = 2;
             Assert.Throws<Exception>(() => RPCCheckConverter.ConvertCheck(11, package));
         }

@@ -92,7 +92,7 @@ namespace WinPos.Helpers
                     break;
                 //    3	   Возврат прихода
                 case 3:
-                    check.Intent = Intent.BuyCorrection;
+                    check.Intent = Intent.SellReturnCorrection;
                     break;
                 default:
                     throw new Exception($"Некорректное значение типа расчета для чека коррекции: PaymentType = {check1C.Parameters.PaymentType}");
