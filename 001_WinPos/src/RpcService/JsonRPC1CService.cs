@@ -87,7 +87,7 @@ namespace WinPos.RpcService
                 {
                     Logger.Debug($"RPC Output: {jsonResult}");
                     sw.WriteLine(jsonResult);
-                    sw.FlushAsync();
+                    sw.Flush();
                 }
             };
 
@@ -151,9 +151,9 @@ namespace WinPos.RpcService
         private void CheckErrors()
         {
             Type objectType = result.GetType();
-            if (objectType.GetProperty("Error") != null)
+            if (objectType.GetProperty("Message") != null)
             {
-                throw new JsonRpcException((int)objectType.GetProperty("Code")?.GetValue(result), (string)objectType.GetProperty("Error")?.GetValue(result), null);
+                throw new JsonRpcException((int)objectType.GetProperty("Code")?.GetValue(result), (string)objectType.GetProperty("Message")?.GetValue(result), null);
             }
         }
 
