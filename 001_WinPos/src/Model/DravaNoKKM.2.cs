@@ -125,7 +125,7 @@ namespace WinPos.Model
 
                 LoggerHelper("\tСмена открыта через 1С");
 
-                throw KKMException.KKMExceptionExtension.FromCode((int)KkmCustomError.ShiftStillOpenWebKKT);
+                throw KKMException.KKMExceptionExtension.FromCode((int)KkmCustomError.ShiftIsOpenFrom1CError);
             }
         }
 

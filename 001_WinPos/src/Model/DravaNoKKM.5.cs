@@ -11,10 +11,8 @@ using System.Text;
 using System.Windows;
 using WinPos.Helpers;
 using static WinPos.Helpers.KKMException;
-using WinPos.Model.Constants;
 using WinPos.Model.Entities;
 using WinPos.Model.Enum;
-using WinPos.Extensions;
 
 namespace WinPos.Model
 {

@@ -10,8 +10,6 @@ using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using WinPos.Helpers;
 using WinPos.Model.Entities;
-using WinPos.View;
-using WinPos.ViewModel;
 
 namespace WinPos.Model
 {

@@ -1024,7 +1024,7 @@ namespace WinPos.Model
                 // A device that is not fiscalized shows a modal message. Link errors stop the
                 // queue. Either way the object stays alive with readyToWork false, so Process
                 // later retries Init.
-                if (e.ErrorCode == (int)KkmCustomError.FPRFKKMNotFiscalized)
+                if (e.ErrorCode == (int)KkmCustomError.KkkmNotFiscalised)
                 {
                     MessageBox.Show("ККМ не фискализирована", "Ошибка", MessageBoxButton.OK, MessageBoxImage.Hand);
                 }
@@ -1114,7 +1114,7 @@ namespace WinPos.Model
             // initialisation stops before anything else.
             if (driver.FNLifeState != FNStateFiscalMode)
             {
-                throw KKMException.KKMExceptionExtension.FromCode((int)KkmCustomError.FPRFKKMNotFiscalized);
+                throw KKMException.KKMExceptionExtension.FromCode((int)KkmCustomError.KkkmNotFiscalised);
             }
 
             // The cached firmware is cleared so the Firmware getter reads it again from the newly
@@ -1178,17 +1178,17 @@ namespace WinPos.Model
 
             LoggerHelper("Получение статуса кассовой смены");
             var ecrMode = driver.ECRMode;
-            // ECR mode Session is the mode in which no shift is open, so it maps to Closed. Modes
+            // ECR mode CLOSED_SESSION is the mode in which no shift is open, so it maps to Closed. Modes
             // not listed leave SessionStatus unchanged, but the event is raised anyway.
-            if (ecrMode == (int)EcrMode.Session)
+            if (ecrMode == (int)ShtrihKkmMode.CLOSED_SESSION)
             {
                 SessionStatus = KkmSessionStatus.Closed;
             }
-            else if (ecrMode == (int)EcrMode.SessionExpired)
+            else if (ecrMode == (int)ShtrihKkmMode.OPEN_SESSION_EXPIRED)
             {
                 SessionStatus = KkmSessionStatus.Expired;
             }
-            else if (ecrMode == (int)EcrMode.SessionOpen)
+            else if (ecrMode == (int)ShtrihKkmMode.OPEN_SESSION)
             {
                 SessionStatus = KkmSessionStatus.Opened;
             }
@@ -1264,7 +1264,7 @@ namespace WinPos.Model
             // A print left stopped, for example after a paper change, is resumed before any task
             // is taken.
             driver.GetECRStatus();
-            if (driver.ECRAdvancedMode == (int)EcrAdvancedMode.StopPrint)
+            if (driver.ECRAdvancedMode == (int)ShtrihKkmAdvancedMode.AFTER_NO_PAPER_ACTIVE)
             {
                 driver.ContinuePrint();
             }
@@ -1383,10 +1383,10 @@ namespace WinPos.Model
                         ErrorCode = driver.ResultCode;
                         readyToWork = false;
 
-                        if (e.ErrorCode == (int)KkmCustomError.FPRFKKMNotFiscalized)
+                        if (e.ErrorCode == (int)KkmCustomError.KkkmNotFiscalised)
                         {
                             Error = "ККМ не фискализирована";
-                            ErrorCode = (int)KkmCustomError.FPRFKKMNotFiscalized;
+                            ErrorCode = (int)KkmCustomError.KkkmNotFiscalised;
                             LoggerHelper($"Ошибка: {e.ErrorDecription} ({e.ErrorCode})", true);
                             MessageBox.Show("ККМ не фискализирована", "Ошибка", MessageBoxButton.OK, MessageBoxImage.Hand);
 
@@ -1429,14 +1429,14 @@ namespace WinPos.Model
 
                 ProcessError();
 
-                if (driver.ECRMode == (int)EcrMode.SessionOpen)
+                if (driver.ECRMode == (int)ShtrihKkmMode.OPEN_SESSION)
                 {
                     LoggerHelper("\tСмена уже открыта");
                     // Opening is refused when a shift is already open or has passed 24 h. The
                     // message lands in Error, and nothing is thrown to the caller.
                     throw new Exception("Смена уже открыта");
                 }
-                else if (driver.ECRMode == (int)EcrMode.SessionExpired)
+                else if (driver.ECRMode == (int)ShtrihKkmMode.OPEN_SESSION_EXPIRED)
                 {
                     LoggerHelper("\tСмена превысила 24 часа");
                     throw new Exception("Смена превысила 24 часа. Для продолжения закройте смену");
@@ -1474,9 +1474,9 @@ namespace WinPos.Model
 
                 ProcessError();
 
-                // Mode Session means no shift is open, so there is nothing to close. The flag is
+                // Mode CLOSED_SESSION means no shift is open, so there is nothing to close. The flag is
                 // cleared before the early return.
-                if (driver.ECRMode == (int)EcrMode.Session)
+                if (driver.ECRMode == (int)ShtrihKkmMode.CLOSED_SESSION)
                 {
                     LoggerHelper("\tНет смен для закрытия");
                     waitForSessionClosing = false;
@@ -1646,7 +1646,7 @@ namespace WinPos.Model
             // Подрежим
             LoggerHelper($"\tРежим ККМ: {ecrMode} ({driver.ECRModeDescription})");
             LoggerHelper($"\tПодрежим: {ecrAdvanceMode} ({driver.ECRAdvancedModeDescription})");
-            if (ecrAdvanceMode == (int)EcrAdvancedMode.StopPrint)
+            if (ecrAdvanceMode == (int)ShtrihKkmAdvancedMode.AFTER_NO_PAPER_ACTIVE)
             {
                 LoggerHelper("Выполняем команду \"Продолжить печать\" ");
                 driver.ContinuePrint();
@@ -1654,7 +1654,7 @@ namespace WinPos.Model
 
             // This cancels a receipt left open, for example after a crash or a lost link. Without
             // it, the next check would fail.
-            if (ecrMode == (int)EcrMode.OpenCheck) // Если чек не закрыт
+            if (ecrMode == (int)ShtrihKkmMode.HAVE_OPEN_DOCUMENT) // Если чек не закрыт
             {
                 driver.SysAdminCancelCheck();
                 ProcessError();
@@ -1676,7 +1676,7 @@ namespace WinPos.Model
             driver.Password = SysadminPassword;
             driver.GetECRStatus();
             ProcessError();
-            if (driver.ECRMode == (int)EcrMode.SessionExpired)
+            if (driver.ECRMode == (int)ShtrihKkmMode.OPEN_SESSION_EXPIRED)
             {
                 SessionStatus = KkmSessionStatus.Expired;
             }

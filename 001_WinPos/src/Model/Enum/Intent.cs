@@ -45,7 +45,27 @@ namespace WinPos.Model.Enum
         /// <summary>
         /// Чек коррекции для возврата покупки 
         /// </summary>
-        BuyReturnCorrection = 10
+        BuyReturnCorrection = 10,
+
+        /// <summary>
+        /// Регистрация полученного аванса (у драйвера Атол такого типа чека нет, номер следует за ними)
+        /// </summary>
+        RegisterAdvanceReceived = 11,
+
+        /// <summary>
+        /// Чек коррекции регистрации полученного аванса
+        /// </summary>
+        RegisterAdvanceReceivedCorrection = 12,
+
+        /// <summary>
+        /// Зачет аванса
+        /// </summary>
+        UseAdvance = 13,
+
+        /// <summary>
+        /// Чек коррекции зачета аванса
+        /// </summary>
+        UseAdvanceCorrection = 14
     }
 
     /// <summary>
@@ -77,6 +97,14 @@ namespace WinPos.Model.Enum
                     return "чек коррекции расхода";
                 case Intent.BuyReturnCorrection:
                     return "чек коррекции возврата расхода";
+                case Intent.RegisterAdvanceReceived:
+                    return "чек регистрации полученного аванса";
+                case Intent.RegisterAdvanceReceivedCorrection:
+                    return "чек коррекции регистрации полученного аванса";
+                case Intent.UseAdvance:
+                    return "чек зачета аванса";
+                case Intent.UseAdvanceCorrection:
+                    return "чек коррекции зачета аванса";
             }
 
             // The text is passed as the parameter name argument of the exception, not as its

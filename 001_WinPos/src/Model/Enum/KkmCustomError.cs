@@ -3,8 +3,8 @@ using System;
 namespace WinPos.Model.Enum
 {
     /// <summary>
-    /// Application error codes, all negative and consecutive from -10000 down to -10021. A new code
-    /// should take the next free value, -10022, so existing numbers keep their meaning.
+    /// Application error codes, all negative and consecutive from -10000 down to -10025. A new code
+    /// should take the next free value, -10026, so existing numbers keep their meaning.
     /// </summary>
     public enum KkmCustomError
     {
@@ -29,7 +29,11 @@ namespace WinPos.Model.Enum
         NotFoundMartkingCode = -10018,
         MarkingIsNotVald = -10019,
         UnsupportedPlatform = -10020,
-        DocumentHasBeenCancelled = -10021
+        DocumentHasBeenCancelled = -10021,
+        DocumentNotDeliveredToOFD = -10022,
+        ExpiredSessionMore24hours = -10023,
+        DriverCommonError = -10024,
+        ConnectionIsLost = -10025
     }
 
     /// <summary>
@@ -88,6 +92,14 @@ namespace WinPos.Model.Enum
                     return "Платформа ККМ Атол версии 2.5 больше не поддерживается. Для работы на платформе 2.5 установите Lorletia кассу версии 1.14.3.0 и ниже с драйвером Атол версии не выше 10.10.2.0 или обновите платформу ККТ Атол";
                 case KkmCustomError.DocumentHasBeenCancelled:
                     return "Фискальный документ отменен. Повторите операцию.";
+                case KkmCustomError.DocumentNotDeliveredToOFD:
+                    return "Данные фискального документа не получены из ФН";
+                case KkmCustomError.ExpiredSessionMore24hours:
+                    return "Смена превысила 24 часа. Для продолжения закройте смену";
+                case KkmCustomError.DriverCommonError:
+                    return "Ошибка при работе с ККМ";
+                case KkmCustomError.ConnectionIsLost:
+                    return "Потеряна связь с ККМ";
             }
 
             // Reached only for values with no case, so a newly added member prints this text until
