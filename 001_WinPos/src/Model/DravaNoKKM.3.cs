@@ -451,10 +451,9 @@ namespace WinPos.Model
                 driver.TagNumber = 1082;
                 driver.TagType = 3;
                 driver.TagValueLength = 6;
-                // The sum is sent in kopecks as a 6-byte VLN, so 12.34 becomes "1234". If the sum
-                // has more than two decimal places, the string keeps a fractional part, for
-                // example 1.005 becomes "100.500".
-                driver.TagValueVLN = (cashlessPayment.Sum * 100).ToString();
+                // The sum is sent in whole kopecks as a 6-byte VLN, so 12.34 becomes "1234"; a
+                // part of a kopeck is rounded off.
+                driver.TagValueVLN = ((long)Math.Round(cashlessPayment.Sum * 100)).ToString();
                 driver.FNAddTag();
                 ProcessError();
 
@@ -470,9 +469,9 @@ namespace WinPos.Model
                     SetTagValue(1238, cashlessPayment.AdditionalInfo, true);
                 }
 
-                // The send is preceded by TableNumber, not TagNumber. TagNumber at this point
-                // still holds the last nested tag written.
-                driver.TableNumber = 1235;
+                // TagNumber still holds the last nested tag written, so it is set back to 1235
+                // before the compound tag is sent.
+                driver.TagNumber = 1235;
                 driver.FNSendSTLVTag();
                 ProcessError();
             }

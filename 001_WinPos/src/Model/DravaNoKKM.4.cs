@@ -678,10 +678,10 @@ namespace WinPos.Model
 				LoggerHelper("Чек закрыт");
 				return 0;
 			}
-			catch (KKMException)
+			catch (KKMException e)
 			{
-				LoggerHelper($"Ошибка при печати чека коррекции: {driver.ResultCodeDescription} ({driver.ResultCode})", true);
-				return driver.ResultCode;
+				LoggerHelper($"Ошибка при печати чека коррекции: {e.ErrorDecription} ({e.ErrorCode})", true);
+				return e.ErrorCode;
 			}
 		}
 	}

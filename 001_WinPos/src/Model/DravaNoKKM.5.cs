@@ -400,9 +400,9 @@ namespace WinPos.Model
 			string kKTRegistrationNumber = driver.KKTRegistrationNumber.Trim();
 			string date = driver.Date.ToString("yyyy-MM-dd") + "T" + driver.Time.ToString("HH:mm:ss");
 			string documentNumber = driver.DocumentNumber.ToString();
-			//Разбор флагов режима кассы
-			GetWorkModeInfo(driver.WorkMode, ref checkPaperPresent, ref isSessionOpened, ref isWarningDifferences, ref coverStatus, ref isPrinterError, ref barcodeTruncated, ref isWarningSenderEmailIsNecessary, ref isWarningPaymentsOutrunCalculations);
-			GetWorkModeInfoEx(driver.WorkModeEx, ref isOfflineMode, ref iIsInternetMode, ref iIsServiceMode, ref reportPrintingCompleted, ref isBlockOverflowActivatorClosed, ref isServiceDocumentMode, ref itsWarningMarkingCode, ref isWarningNotSent);
+			//Разбор флагов режима кассы: в ответ идут автономный режим, сфера услуг и расчеты в Интернет; прочие флаги режима (и расширенного режима) ответ не содержит
+			bool otherWorkModeFlag = false;
+			GetWorkModeInfo(driver.WorkMode, ref otherWorkModeFlag, ref isOfflineMode, ref otherWorkModeFlag, ref iIsServiceMode, ref otherWorkModeFlag, ref iIsInternetMode, ref otherWorkModeFlag, ref otherWorkModeFlag);
 			string fFDVer = GetFFDVersion();
 			string kKMVersion = fFDVer;
 			string organizationName = OrganizationName;
