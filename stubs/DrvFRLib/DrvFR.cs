@@ -54,6 +54,9 @@ namespace DrvFRLib
             logicalDevices[0] = new object[] { 0, 0, 0, 100, 1, 115200, 7778, "127.0.0.1", false, "", 0, 0, "", 30 };
             LoadLogicalDevice(0);
             SetActiveLD();
+            // Row 1 of the tables the registers read: tax mode (1/14), font (8/3), electronic documents
+            // (17/7, 17/42), FFD version 1.2 (17/17), VAT 20 for 22 (17/69) and the fiscalization
+            // data of table 18 (serial, registration and FN numbers, tax systems, company, OFD).
             var fields = new object[,]
             {
                 { 1, 14, 0 }, { 8, 3, 1 }, { 17, 7, 0 }, { 17, 17, 4 }, { 17, 42, 0 }, { 17, 69, 0 }, { 25, 12, "" },
