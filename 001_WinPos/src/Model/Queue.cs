@@ -279,16 +279,16 @@ namespace WinPos.Model
                                               .WithInterval(new TimeSpan(1, 0, 0, 0))
                                               .RepeatForever())
                                           .Build();
-                        if (!App.Scheduler.CheckExists(schedulledJob.Key))
-                            App.Scheduler.ScheduleJob(schedulledJob, schedullerTrigger);
+                        if (!App.Scheduler.CheckExists(schedulledJob.Key).GetAwaiter().GetResult())
+                            App.Scheduler.ScheduleJob(schedulledJob, schedullerTrigger).GetAwaiter().GetResult();
                         else
-                            App.Scheduler.RescheduleJob(schedullerTrigger.Key, schedullerTrigger);
+                            App.Scheduler.RescheduleJob(schedullerTrigger.Key, schedullerTrigger).GetAwaiter().GetResult();
                         // The backing field is set directly, so no CloseTime change notification
                         // is raised here.
                         closeTime = args.CloseTime.Value;
                     }
                     else
-                        App.Scheduler.DeleteJob(schedulledJob.Key);
+                        App.Scheduler.DeleteJob(schedulledJob.Key).GetAwaiter().GetResult();
 
                     UseShedule = args.UseShedule;
                     db.UpdateQueue(posId, args.UseShedule, args.CloseTime);
@@ -456,7 +456,7 @@ namespace WinPos.Model
             if (UseShedule && closeTime.HasValue)
             {
                 CloseTime = closeTime.Value;
-                App.Scheduler.ScheduleJob(schedulledJob, schedullerTrigger);
+                App.Scheduler.ScheduleJob(schedulledJob, schedullerTrigger).GetAwaiter().GetResult();
             }
             RemoveCommand = new RelayCommand(OnRemove);
             ChangePrinterSessionSheduleCommand = new RelayCommand(OnPrinterSessionSheduleChanged);
