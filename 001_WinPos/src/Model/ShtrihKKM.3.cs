@@ -4,21 +4,10 @@ using System.Runtime.CompilerServices;
 using System.Timers;
 using System.Windows;
 using System.Windows.Threading;
-using WinPos.Annotations;
-using WinPos.Entities.Kkm;
-using WinPos.Entities.Nomenclature;
-using WinPos.Entities.Nomenclature.Exceptions;
-using Atol.Drivers10.Fptr;
 using log4net;
 using Newtonsoft.Json;
 using Microsoft.CSharp.RuntimeBinder;
 using Binder = Microsoft.CSharp.RuntimeBinder.Binder;
-using WinPos.Net;
-using WinPos.Model.ConfigEvents;
-using WinPos.Model.ConfigEvents.SalesReceipt;
-using WinPos.View;
-using WinPos.Entities;
-using WinPos.Model.TextProcessing;
 
 namespace WinPos.Model
 {

@@ -1,4 +1,3 @@
-using Atol.Drivers10.Fptr;
 using MiscUtil.Conversion;
 using System;
 using System.Collections.Generic;
@@ -848,11 +847,11 @@ namespace WinPos.Model
 				return 0;
 
 			}
-			catch (WinPos.Helpers.KKMException)
+			catch (WinPos.Helpers.KKMException e)
 			{
 				driver.Password = 1;
-				LoggerHelper($"Ошибка при печати чека коррекции: {driver.ResultCodeDescription} ({driver.ResultCode})", true);
-				return driver.ResultCode;
+				LoggerHelper($"Ошибка при печати чека коррекции: {e.ErrorDecription} ({e.ErrorCode})", true);
+				return e.ErrorCode;
 			}
 		}
 		#endregion
