@@ -787,7 +787,11 @@ namespace WinPos.Model
 
         ~AtolKKM()
         {
-            ReleaseDevice();
+            // A constructor that threw before the driver was made leaves nothing to release.
+            if (driver != null)
+            {
+                ReleaseDevice();
+            }
         }
 
         #endregion DESTRUCTORS
