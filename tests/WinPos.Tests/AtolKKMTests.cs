@@ -93,8 +93,8 @@ namespace WinPos.Tests
         }
 
         /// <summary>
-        /// Runs the register's task loop, hands it the checks one per request and waits for a
-        /// report on each.
+        /// Runs the register's task loop, hands it the checks one per request and waits until each
+        /// is marked.
         /// </summary>
         private static List<CheckResponce> RunProcess(AtolKKM kkm, params Check[] checks)
         {
@@ -108,10 +108,12 @@ namespace WinPos.Tests
                     kkm.OnCheckGet(sender, new PrinterChechResponceEventArgs { Check = checks[next++] });
                 }
             };
-            kkm.CheckResponce += (sender, args) =>
+            kkm.CheckResponce += (sender, args) => responces.Add(args.Data);
+            // Each task ends with its mark, raised after its report.
+            var marked = 0;
+            kkm.CheckMark += (sender, args) =>
             {
-                responces.Add(args.Data);
-                if (responces.Count == checks.Length)
+                if (++marked == checks.Length)
                 {
                     done.Set();
                 }
