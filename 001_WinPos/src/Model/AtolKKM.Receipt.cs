@@ -675,8 +675,12 @@ namespace WinPos.Model
                 departmentNumber = position.Department > 0 ? position.Department : 0;
             }
 
-            LoggerHelper($"\tОтдел: {departmentNumber}");
-            driver.setParam(LIBFPTR_PARAM_DEPARTMENT, (uint)departmentNumber);
+            // Without a department the device uses its own default one.
+            if (departmentNumber > 0)
+            {
+                LoggerHelper($"\tОтдел: {departmentNumber}");
+                driver.setParam(LIBFPTR_PARAM_DEPARTMENT, (uint)departmentNumber);
+            }
         }
 
         /// <summary>
