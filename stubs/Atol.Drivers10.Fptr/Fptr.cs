@@ -153,6 +153,11 @@ namespace Atol.Drivers10.Fptr
             }, false);
         }
 
+        public string version()
+        {
+            return "10.10.4.0";
+        }
+
         public string getSettings()
         {
             return string.Join(Environment.NewLine, settings.Select(x => $"{x.Key}={x.Value}"));

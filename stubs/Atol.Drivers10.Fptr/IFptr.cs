@@ -12,6 +12,7 @@ namespace Atol.Drivers10.Fptr
         void destroy();
 
         int setSettings(string settings);
+        string version();
         string getSettings();
         void setSingleSetting(string key, string value);
         int applySingleSettings();

@@ -7,6 +7,7 @@ using System.Linq;
 using WinPos.Model.Enum;
 using WinPos.Model.Entities;
 using System.Text.RegularExpressions;
+using Atol.Drivers10.Fptr;
 
 namespace WinPos.Model
 {

@@ -1,3 +1,4 @@
+using Atol.Drivers10.Fptr;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using System.Collections.Generic;

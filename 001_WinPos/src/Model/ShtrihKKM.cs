@@ -1,3 +1,4 @@
+using Atol.Drivers10.Fptr;
 using MiscUtil.Conversion;
 using System;
 using System.Collections.Generic;
