@@ -3,10 +3,17 @@ using log4net.Config;
 using Quartz;
 using Quartz.Impl;
 using System;
+using System.Collections.Concurrent;
+using System.Collections.ObjectModel;
 using System.IO;
 using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Windows;
+using WinPos.DAL;
+using WinPos.Helpers;
 using WinPos.Model;
+using WinPos.Model.Enum;
 using WinPos.RpcService;
 
 namespace WinPos
@@ -22,6 +29,28 @@ namespace WinPos
         /// </summary>
         public static JsonRpc1CService RpcServer { get; private set; }
 
+        public static DataBase DataBase { get; private set; }
+
+        /// <summary>
+        /// Windows 7 is version 6.1: it has no websocket client, so the queues only poll.
+        /// </summary>
+        public static bool IsWindows7OS { get; } = Environment.OSVersion.Version.Major == 6 && Environment.OSVersion.Version.Minor == 1;
+
+        public static DriverChecker DriverChecker { get; } = new DriverChecker();
+
+        public static ObservableCollection<Queue> Queues { get; private set; }
+
+        /// <summary>
+        /// The thread that runs each register's Process loop.
+        /// </summary>
+        private static readonly ConcurrentDictionary<Queue, Thread> printerThreads = new ConcurrentDictionary<Queue, Thread>();
+
+        private static bool useElectronicSessionDocuments;
+        private static bool raiseErrorOnInvalidMarking;
+        private static bool isCountCheckToCloseShift;
+        private static int countCheckToCloseShift;
+        private static bool splitPositionWhenAmountIsDifferent;
+
         private void OnStartup(object sender, StartupEventArgs e)
         {
             XmlConfigurator.Configure(new FileInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "log4net.config")));
@@ -32,6 +61,26 @@ namespace WinPos
 
             RpcServer = new JsonRpc1CService();
             RpcServer.RpcThreadException += OnRpcThreadException;
+            RpcServer.RpcTestDeviceCommand += OnRpcTestDeviceCommand;
+            RpcServer.RpcReprintCheckCommand += OnRpcReprintCheckCommand;
+
+            var dataBaseFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "WinPos", "WinPos.db");
+            Directory.CreateDirectory(Path.GetDirectoryName(dataBaseFile));
+            DataBase = DataBase.GetInstance(dataBaseFile);
+            if (!File.Exists(dataBaseFile))
+                DataBase.CreateDB();
+            DataBase.Migrate();
+
+            useElectronicSessionDocuments = bool.Parse(DataBase.LoadParamether("isElectronicSessionDocuments"));
+            raiseErrorOnInvalidMarking = bool.Parse(DataBase.LoadParamether("raiseErrorOnInvalidMarking"));
+            isCountCheckToCloseShift = bool.Parse(DataBase.LoadParamether("isCountCheckToCloseShift"));
+            countCheckToCloseShift = int.Parse(DataBase.LoadParamether("countCheckToCloseShift"));
+            splitPositionWhenAmountIsDifferent = bool.Parse(DataBase.LoadParamether("splitPositionWhenAmountIsDifferent"));
+            StartRpcServer(bool.Parse(DataBase.LoadParamether("useRpcServer")), DataBase.LoadParamether("rpcIpAddress"), int.Parse(DataBase.LoadParamether("rpcPort")));
+
+            Queues = DataBase.GetActiveQueues();
+            foreach (var queue in Queues)
+                StartQueue(queue);
 
             MainWindow = new MainWindow();
             MainWindow.Show();
@@ -49,6 +98,102 @@ namespace WinPos
             RpcServer.Start();
         }
 
+        /// <summary>
+        /// Joins a queue and its register both ways and runs the register's Process loop on its
+        /// own background thread.
+        /// </summary>
+        public static void StartQueue(Queue queue)
+        {
+            var printer = queue.Printer;
+            printer.UseElectronicSessionDocuments = useElectronicSessionDocuments;
+            printer.RaiseErrorOnInvalidMarking = raiseErrorOnInvalidMarking;
+            printer.IsCountCheckToCloseShift = isCountCheckToCloseShift;
+            printer.CountCheckToCloseShift = countCheckToCloseShift;
+            printer.SplitPositionWhenAmountIsDifferent = splitPositionWhenAmountIsDifferent;
+
+            printer.CheckRequest += queue.OnCheckRequest;
+            printer.CheckResponce += queue.OnPrinterResponce;
+            printer.CheckMark += queue.OnCheckMark;
+            printer.StopQueue += queue.OnPrinterStopRequest;
+            printer.SessionCashierChanged += queue.OnSessionCashierChanged;
+            printer.ShiftIsOpenFrom1CChanged += queue.OnShiftIsOpenFrom1CChanged;
+            printer.CommandResponce += RpcServer.OnResult;
+            printer.FiscalaseCheck += OnFiscalaseCheck;
+            printer.DeviceSettingsChanged += OnDeviceSettingsChanged;
+            queue.AddCheck += printer.OnCheckGet;
+            queue.AddCommand += printer.OnCommandGet;
+            queue.SetModeEvent += printer.OnGetMode;
+
+            RunPrinter(queue);
+        }
+
+        private static void RunPrinter(Queue queue)
+        {
+            var thread = new Thread(queue.Printer.Process) { IsBackground = true, Name = "printer " + queue.PosId };
+            printerThreads[queue] = thread;
+            thread.Start();
+        }
+
+        private static void OnFiscalaseCheck(object sender, FiscalEvent e)
+        {
+            DataBase.SetFiscal(e.CheckId);
+        }
+
+        private static void OnDeviceSettingsChanged(object sender, DeviceSettingsChangedEventArgs e)
+        {
+            DataBase.UpdateDeviceSettings(e.SerialNumber, e.DeviceSettings);
+        }
+
+        private static Queue FindQueue(string posId)
+        {
+            foreach (var queue in Queues)
+                if (queue.PosId == posId)
+                    return queue;
+            return null;
+        }
+
+        /// <summary>
+        /// 1C DeviceTest: the register named by TargetPos reports whether it is ready.
+        /// </summary>
+        private static void OnRpcTestDeviceCommand(object sender, RpcEventArgs e)
+        {
+            Task.Run(() =>
+            {
+                var printer = FindQueue(e.TargetPos)?.Printer;
+                object result;
+                if (printer == null)
+                    result = new { Code = (int)KkmCustomError.NonTargetKkm, Message = "ККМ не найдена: " + e.TargetPos };
+                else
+                {
+                    printer.IsReady();
+                    result = printer.WaitingForOperator
+                        ? (object)new { Code = printer.ErrorCode, Message = printer.Error }
+                        : new { Result = "OK" };
+                }
+                RpcServer.OnResult(printer, new RpcEventResultArgs { Data = result });
+            });
+        }
+
+        /// <summary>
+        /// 1C PrintCheckCopy: the register named by TargetPos reprints the document by its number.
+        /// </summary>
+        private static void OnRpcReprintCheckCommand(object sender, RpcEventArgs e)
+        {
+            Task.Run(() =>
+            {
+                var printer = FindQueue(e.TargetPos)?.Printer;
+                object result;
+                if (printer == null)
+                    result = new { Code = (int)KkmCustomError.NonTargetKkm, Message = "ККМ не найдена: " + e.TargetPos };
+                else
+                {
+                    printer.ReprintCheckByNumber(int.Parse(e.Data));
+                    result = new { Result = "OK" };
+                }
+                RpcServer.OnResult(printer, new RpcEventResultArgs { Data = result });
+            });
+        }
+
         private void OnRpcThreadException(object sender, ErrorArgs e)
         {
             Logger.Error("Ошибка RPC сервера: " + e.Description);
@@ -57,6 +202,13 @@ namespace WinPos
 
         private void OnExit(object sender, ExitEventArgs e)
         {
+            if (Queues != null)
+                foreach (var queue in Queues)
+                {
+                    if (printerThreads.TryRemove(queue, out var thread))
+                        thread.Abort();
+                    queue.StopAsync().Wait();
+                }
             RpcServer?.Stop();
             Scheduler?.Shutdown().Wait();
             Logger.Info("WinPos stopped");

@@ -256,6 +256,7 @@ namespace DrvFRLib
         public string IPAddress { get; private set; }
         public int TCPPort { get; private set; }
         public string UDescription => model;
+        public string DriverVersion => "6.20.0.0";
         public string ECRSoftVersion => "D.4";
         public int ECRBuild => 1;
         public DateTime ECRSoftDate => new DateTime(2026, 1, 15);

@@ -86,8 +86,7 @@ namespace WinPos.DAL
                 }
 
                 // Resets the flag so the next check starts clean. The Settings check below reads
-                // HasRows instead of this flag, so the flag is reset again before the Device
-                // check.
+                // HasRows instead of this flag; the flag is reset again before the Device check.
                 isCommand = false;
 
                 //Проверка на существование таблицы Settings
@@ -123,6 +122,8 @@ namespace WinPos.DAL
                     cmd.CommandText = sql;
                     cmd.ExecuteNonQuery();
                 }
+
+                isCommand = false;
 
                 //Проверка на существование столбца SerialNumber в таблице Device
                 sql = "Select sql from sqlite_master where tbl_name = 'Device' and type= 'table'";
@@ -647,10 +648,9 @@ namespace WinPos.DAL
                             {
                                 if (printer.DeviceFiscNumber != reader["FiscalNumber"].ToString())
                                 {
-                                    // Keyed by the "Id" column of a Pos join Device select *.
-                                    // Which table's Id the reader returns under that name decides
-                                    // which Device row is updated.
-                                    fiscalIdErrors.Add(int.Parse(reader["Id"].ToString()), printer.DeviceFiscNumber);
+                                    // Keyed by the Device row's id (Pos.DeviceId): "Id" of a
+                                    // Pos join Device select * is the Pos row's.
+                                    fiscalIdErrors.Add(int.Parse(reader["DeviceId"].ToString()), printer.DeviceFiscNumber);
                                 }
                             }
 
