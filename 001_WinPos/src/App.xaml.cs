@@ -76,14 +76,22 @@ namespace WinPos
             isCountCheckToCloseShift = bool.Parse(DataBase.LoadParamether("isCountCheckToCloseShift"));
             countCheckToCloseShift = int.Parse(DataBase.LoadParamether("countCheckToCloseShift"));
             splitPositionWhenAmountIsDifferent = bool.Parse(DataBase.LoadParamether("splitPositionWhenAmountIsDifferent"));
+
+            Queues = new ObservableCollection<Queue>();
+            var mainWindow = new MainWindow(Queues);
+            MainWindow = mainWindow;
+            DataBase.RaiseDBError += (s, a) => ShowError(a.Description);
+            foreach (var queue in DataBase.GetActiveQueues())
+            {
+                Queues.Add(queue);
+                StartQueue(queue);
+            }
             StartRpcServer(bool.Parse(DataBase.LoadParamether("useRpcServer")), DataBase.LoadParamether("rpcIpAddress"), int.Parse(DataBase.LoadParamether("rpcPort")));
 
-            Queues = DataBase.GetActiveQueues();
-            foreach (var queue in Queues)
-                StartQueue(queue);
+            if (bool.Parse(DataBase.LoadParamether("isMinimized")))
+                mainWindow.WindowState = WindowState.Minimized;
+            mainWindow.Show();
 
-            MainWindow = new MainWindow();
-            MainWindow.Show();
             Helpers.UpdaterHelper.GetInstance();
         }
 
@@ -123,6 +131,11 @@ namespace WinPos
             queue.AddCheck += printer.OnCheckGet;
             queue.AddCommand += printer.OnCommandGet;
             queue.SetModeEvent += printer.OnGetMode;
+            queue.ErrorEvent += (s, a) => ShowError(a.Description);
+            queue.ErrorNoEvent += (s, a) => ShowError(string.Empty);
+            queue.StopQueue += OnStopQueue;
+            queue.ReSendRequests += OnReSendRequests;
+            queue.RemoveQueue += OnRemoveQueue;
 
             RunPrinter(queue);
         }
@@ -132,6 +145,59 @@ namespace WinPos
             var thread = new Thread(queue.Printer.Process) { IsBackground = true, Name = "printer " + queue.PosId };
             printerThreads[queue] = thread;
             thread.Start();
+        }
+
+        /// <summary>
+        /// Shows an error raised for the operator in the main window.
+        /// </summary>
+        public static void ShowError(string text)
+        {
+            Current.Dispatcher.BeginInvoke(new Action(() => ((MainWindow)Current.MainWindow).ShowError(text)));
+        }
+
+        /// <summary>
+        /// The queue stops taking tasks until its retry: its register shows why and stands stopped.
+        /// </summary>
+        private static void OnStopQueue(object sender, StopEvent e)
+        {
+            var printer = ((Queue)sender).Printer;
+            printer.OnGetMode(sender, new ModeArgs { HaveError = true, Description = e.Description });
+            printer.Status = PrinterStatus.Stop;
+            ShowError(e.Description);
+        }
+
+        private static void OnReSendRequests(object sender, EventArgs e)
+        {
+            ((Queue)sender).Printer.OnGetMode(sender, new ModeArgs { HaveError = false });
+        }
+
+        /// <summary>
+        /// Removes a register: its loop and websocket stop, it is deactivated on the server, its
+        /// rows, scheduled job and RPC subscription go, and its driver is released.
+        /// </summary>
+        private static async void OnRemoveQueue(object sender, EventArgs e)
+        {
+            var queue = (Queue)sender;
+            var printer = queue.Printer;
+            try
+            {
+                if (printerThreads.TryRemove(queue, out var thread))
+                    thread.Abort();
+                await queue.StopAsync();
+                await ServerRequest.Deactivate(queue.PosId, queue.SecretKey);
+            }
+            catch (Exception ex)
+            {
+                Logger.Error($"Ошибка при удалении ККМ {queue.PosId}: {ex.Message}");
+            }
+
+            DataBase.RemoveQueue(queue.PosId);
+            DataBase.RemovePrinter(printer.DeviceFiscNumber);
+            Scheduler.DeleteJob(new JobKey("close-session-" + queue.PosId + "-job", "group1")).Wait();
+            RpcServer.RpcCommand -= queue.OnRpcEvent;
+            printer.CommandResponce -= RpcServer.OnResult;
+            printer.ReleaseDevice();
+            Queues.Remove(queue);
         }
 
         private static void OnFiscalaseCheck(object sender, FiscalEvent e)
@@ -197,7 +263,7 @@ namespace WinPos
         private void OnRpcThreadException(object sender, ErrorArgs e)
         {
             Logger.Error("Ошибка RPC сервера: " + e.Description);
-            Dispatcher.BeginInvoke(new Action(() => MessageBox.Show(e.Description, "Ошибка RPC сервера", MessageBoxButton.OK, MessageBoxImage.Error)));
+            ShowError("Ошибка RPC сервера: " + e.Description);
         }
 
         private void OnExit(object sender, ExitEventArgs e)

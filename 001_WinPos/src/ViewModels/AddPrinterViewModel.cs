@@ -544,9 +544,7 @@ namespace WinPos.ViewModels
                         try
                         {
                             var responseJson = JObject.Parse(responseStringBody);
-                            // "\\r\\n" is an escaped sequence, so the text shows a literal
-                            // backslash-r-backslash-n instead of a line break.
-                            ActivateError = string.Format("{0} ({1})\\r\\n{2}", responseJson["title"], errorCode, responseJson["description"]);
+                            ActivateError = string.Format("{0} ({1})\r\n{2}", responseJson["title"], errorCode, responseJson["description"]);
                             successParseError = true;
                         }
                         catch

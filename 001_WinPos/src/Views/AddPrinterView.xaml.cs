@@ -1,0 +1,12 @@
+using System.Windows;
+
+namespace WinPos.Views
+{
+    public partial class AddPrinterView : Window
+    {
+        public AddPrinterView()
+        {
+            InitializeComponent();
+        }
+    }
+}
