@@ -137,11 +137,6 @@ namespace WinPos
             queue.ReSendRequests += OnReSendRequests;
             queue.RemoveQueue += OnRemoveQueue;
 
-            RunPrinter(queue);
-        }
-
-        private static void RunPrinter(Queue queue)
-        {
             var thread = new Thread(queue.Printer.Process) { IsBackground = true, Name = "printer " + queue.PosId };
             printerThreads[queue] = thread;
             thread.Start();
@@ -273,7 +268,7 @@ namespace WinPos
                 {
                     if (printerThreads.TryRemove(queue, out var thread))
                         thread.Abort();
-                    queue.StopAsync().Wait();
+                    Task.Run(() => queue.StopAsync()).Wait();
                 }
             RpcServer?.Stop();
             Scheduler?.Shutdown().Wait();

@@ -512,7 +512,7 @@ namespace WinPos.Model
                     case "ProcessCheck":
                     case "ProcessCorrectionCheck":
                         {
-                            int rpcResult = ProcessCheck(StructureConverter.GetCheckFromCommand(command.Data), false, false);
+                            int rpcResult = ProcessCheck(CheckFormatter.FormatPositions(StructureConverter.GetCheckFromCommand(command.Data)), false, false);
                             if (rpcResult != 0)
                             {
                                 // The program's own codes carry their own text; a driver code
