@@ -6,6 +6,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.ObjectModel;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
@@ -205,33 +206,17 @@ namespace WinPos
             DataBase.UpdateDeviceSettings(e.SerialNumber, e.DeviceSettings);
         }
 
-        private static Queue FindQueue(string posId)
-        {
-            foreach (var queue in Queues)
-                if (queue.PosId == posId)
-                    return queue;
-            return null;
-        }
-
         /// <summary>
         /// 1C DeviceTest: the register named by TargetPos reports whether it is ready.
         /// </summary>
         private static void OnRpcTestDeviceCommand(object sender, RpcEventArgs e)
         {
-            Task.Run(() =>
+            AnswerRpc(e.TargetPos, printer =>
             {
-                var printer = FindQueue(e.TargetPos)?.Printer;
-                object result;
-                if (printer == null)
-                    result = new { Code = (int)KkmCustomError.NonTargetKkm, Message = "ККМ не найдена: " + e.TargetPos };
-                else
-                {
-                    printer.IsReady();
-                    result = printer.WaitingForOperator
-                        ? (object)new { Code = printer.ErrorCode, Message = printer.Error }
-                        : new { Result = "OK" };
-                }
-                RpcServer.OnResult(printer, new RpcEventResultArgs { Data = result });
+                printer.IsReady();
+                return printer.WaitingForOperator
+                    ? (object)new { Code = printer.ErrorCode, Message = printer.Error }
+                    : new { Result = "OK" };
             });
         }
 
@@ -240,17 +225,24 @@ namespace WinPos
         /// </summary>
         private static void OnRpcReprintCheckCommand(object sender, RpcEventArgs e)
         {
+            AnswerRpc(e.TargetPos, printer =>
+            {
+                printer.ReprintCheckByNumber(int.Parse(e.Data));
+                return new { Result = "OK" };
+            });
+        }
+
+        /// <summary>
+        /// Runs a 1C call on the register of the given PosId off the RPC thread and answers it.
+        /// </summary>
+        private static void AnswerRpc(string posId, Func<IKkm, object> call)
+        {
             Task.Run(() =>
             {
-                var printer = FindQueue(e.TargetPos)?.Printer;
-                object result;
-                if (printer == null)
-                    result = new { Code = (int)KkmCustomError.NonTargetKkm, Message = "ККМ не найдена: " + e.TargetPos };
-                else
-                {
-                    printer.ReprintCheckByNumber(int.Parse(e.Data));
-                    result = new { Result = "OK" };
-                }
+                var printer = Queues.FirstOrDefault(q => q.PosId == posId)?.Printer;
+                var result = printer == null
+                    ? new { Code = (int)KkmCustomError.NonTargetKkm, Message = "ККМ не найдена: " + posId }
+                    : call(printer);
                 RpcServer.OnResult(printer, new RpcEventResultArgs { Data = result });
             });
         }
