@@ -240,9 +240,17 @@ namespace WinPos
             Task.Run(() =>
             {
                 var printer = Queues.FirstOrDefault(q => q.PosId == posId)?.Printer;
-                var result = printer == null
-                    ? new { Code = (int)KkmCustomError.NonTargetKkm, Message = "ККМ не найдена: " + posId }
-                    : call(printer);
+                object result;
+                try
+                {
+                    result = printer == null
+                        ? new { Code = (int)KkmCustomError.NonTargetKkm, Message = "ККМ не найдена: " + posId }
+                        : call(printer);
+                }
+                catch (KKMException ex)
+                {
+                    result = new { Code = ex.ErrorCode, Message = ex.ErrorDecription };
+                }
                 RpcServer.OnResult(printer, new RpcEventResultArgs { Data = result });
             });
         }

@@ -80,6 +80,7 @@ namespace Atol.Drivers10.Fptr
         public const int LIBFPTR_PARAM_MARKING_NOT_SEND_TO_SERVER = 65590;
         public const int LIBFPTR_PARAM_IS_REQUEST_SENT = 65591;
         public const int LIBFPTR_PARAM_MARKING_CODE_ONLINE_VALIDATION_RESULT = 65592;
+        public const int LIBFPTR_PARAM_DOCUMENT_ELECTRONICALLY = 65593;
 
         // Настройки
         public const string LIBFPTR_SETTING_MODEL = "Model";

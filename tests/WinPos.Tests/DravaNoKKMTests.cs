@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using Newtonsoft.Json.Linq;
 using KKTDrvLib;
 using Newtonsoft.Json;
 using WinPos.Helpers;
 using WinPos.Model;
+using WinPos.Model.Entities;
 using WinPos.Model.Enum;
 using Xunit;
 
@@ -76,6 +78,38 @@ namespace WinPos.Tests
 
             Assert.Equal((int)ShtrihKkmMode.OPEN_SESSION, Driver.ECRMode);
             Assert.Equal(0, Driver.ResultCode);
+        }
+
+        /// <summary>
+        /// A 1C correction package, converted as the JSON-RPC service converts it, is handled by
+        /// both Shtrih-protocol registers and answered; its single position carries no VAT rate.
+        /// </summary>
+        [Theory]
+        [InlineData("WinPos.Model.DravaNoKKM")]
+        [InlineData("WinPos.Model.ShtrihKKM")]
+        public void CorrectionCheckFrom1CIsPrintedAndAnswered(string registerType)
+        {
+            var kkm = (IKkm)Activator.CreateInstance(typeof(IKkm).Assembly.GetType(registerType));
+            kkm.OpenSessionKKM();
+            var package = JObject.Parse(@"{
+                ""Parameters"": { ""CashierName"": ""Сидоров С.С."", ""CorrectionType"": 0, ""PaymentType"": 1, ""TaxVariant"": 0,
+                                  ""CorrectionBaseName"": ""Самостоятельно"", ""CorrectionBaseDate"": ""2024-03-05T00:00:00"",
+                                  ""CorrectionBaseNumber"": ""1"", ""Sum"": 100 },
+                ""Payments"": { ""Cash"": 100, ""ElectronicPayment"": 0, ""AdvancePayment"": 0, ""Credit"": 0, ""CashProvision"": 0 }
+            }").ToObject<CheckCorrectionPackage>();
+            var command = new Command
+            {
+                Method = "ProcessCorrectionCheck",
+                Data = JsonConvert.SerializeObject(RPCCheckConverter.ConvertCheck(20, package))
+            };
+            RpcEventResultArgs answer = null;
+            kkm.CommandResponce += (sender, e) => answer = e;
+
+            kkm.GetType().GetField("command", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(kkm, command);
+            kkm.GetType().GetMethod("ProcessCommand", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(kkm, null);
+
+            Assert.NotNull(answer);
+            Assert.DoesNotContain("errorDescription", JsonConvert.SerializeObject(answer.Data));
         }
 
         [Fact]

@@ -247,6 +247,11 @@ namespace WinPos.Model
 
             LoggerHelper("RPC: Печать чека внесения/выемки");
 
+            if (!check.Print)
+            {
+                driver.setParam(LIBFPTR_PARAM_DOCUMENT_ELECTRONICALLY, true);
+            }
+
             // Only the first position's Total is passed, its sign tells cash-in from cash-out.
             CashInOut(check.Positions[0].Total);
 

@@ -592,7 +592,7 @@ namespace WinPos.Model
                     WriteTableDataInt(TableRegionalSettings, 69, 0);
                 }
 
-                if (check.Positions.Count(x => x.Vat.Number == "20") != 0 || check.Positions.Count(x => x.Vat.Number == "120") != 0)
+                if (check.Positions.Count(x => x.Vat?.Number == "20") != 0 || check.Positions.Count(x => x.Vat?.Number == "120") != 0)
                 {
                     LoggerHelper("ИСПОЛЬЗОВАТЬ НДС 20% (20/120) ВМЕСТО 22% (22/122)");
                     WriteTableDataInt(TableRegionalSettings, 69, 1);

@@ -1642,7 +1642,7 @@ namespace WinPos.Model
             driver.LDEscapeIP = command.EscapeIP;
             driver.LDEscapePort = command.EscapePort;
             driver.LDEscapeTimeout = command.EscapeTimeout;
-            driver.ComputerName = command.ComputerName;
+            driver.LDComputerName = command.ComputerName;
             driver.LDSysAdminPassword = command.SysAdminPassword;
             driver.LogOn = command.LogOn;
             driver.ComLogFile = command.LogPath;
