@@ -111,6 +111,21 @@ namespace WinPos.Tests
         }
 
         [Fact]
+        public void TasksAreDeletedByTheirLongIdsAndRpcCommandsAreCleaned()
+        {
+            db.CreateDB();
+            db.InsertCheck("1", 5000000001, "pos1");
+            db.InsertCheck("2", 705032705, "pos1");
+            db.InsertCommand(3, "{\"Id\":3,\"Method\":\"OpenShift\"}", "pos1");
+
+            db.DeleteCheck(new List<long> { 5000000001 });
+            Assert.Equal(new[] { "3", "705032705" }, Query("select Id from Checks order by Id"));
+
+            db.CleanRpcCommands();
+            Assert.Equal(new[] { "705032705" }, Query("select Id from Checks"));
+        }
+
+        [Fact]
         public void SettingsRoundTripAndAMissingOneThrows()
         {
             db.CreateDB();

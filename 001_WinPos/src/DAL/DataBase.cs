@@ -368,8 +368,9 @@ namespace WinPos.DAL
                         cmd.ExecuteNonQuery();
                         cmd.Reset();
 
-                        // Inside the open transaction, SQLite may refuse to change the journal
-                        // mode. If the mode stays unchanged, Migrate sets WAL on a later start.
+                        // Inside the open write transaction SQLite keeps the journal mode as it
+                        // is, without an error; Migrate, which follows CreateDB on the same start,
+                        // sets WAL.
                         cmd.CommandText = "PRAGMA journal_mode = WAL;";
                         cmd.ExecuteNonQuery();
 
@@ -399,6 +400,11 @@ namespace WinPos.DAL
                 {
                     Logger.Error("Ошибка при создании БД", ex);
                     transaction.Rollback();
+                    // Without its tables the file goes, so the next start creates the database
+                    // again instead of running on an empty one.
+                    dbConnection.Close();
+                    File.Delete(dataBaseFileName);
+                    throw;
                 }
             }
         }
@@ -421,10 +427,8 @@ namespace WinPos.DAL
             if (dbConnection.State != System.Data.ConnectionState.Open) Connect();
             using (var cmd = dbConnection.CreateCommand())
             {
-                // Compares against the text 'true'. Rows with Is1CCommand stored as the integer 1,
-                // which is how a bool parameter is bound in InsertCheck, may not match this
-                // filter.
-                cmd.CommandText = "Delete from Checks where Is1CCommand = 'true'";
+                // A bool parameter is stored as the integer 1 (InsertCheck); older rows hold 'true'.
+                cmd.CommandText = "Delete from Checks where Is1CCommand = 'true' OR Is1CCommand = 1";
                 cmd.ExecuteNonQuery();
             }
         }
@@ -433,9 +437,7 @@ namespace WinPos.DAL
         {
             foreach (var idToDeleteLong in itemsToDelete)
             {
-                // Narrows each id to int before calling the long overload, so ids above
-                // int.MaxValue wrap around and delete a different id.
-                var idToDelete = (int)idToDeleteLong;
+                var idToDelete = idToDeleteLong;
                 // Each id is deleted separately, so one failing id is logged and the remaining ids
                 // are still processed.
                 try
