@@ -37,10 +37,10 @@ namespace WinPos.Helpers
             }
             // GetResponse throws WebException on a non-success status; GetExceptionHttpStatus
             // reads the code from it.
-            var response = request.GetResponse() as HttpWebResponse;
-            var stringResponse = GetResponseString(response);
-            response.Close();
-            return stringResponse;
+            using (var response = request.GetResponse() as HttpWebResponse)
+            {
+                return GetResponseString(response);
+            }
         }
 
         public static Task<bool> Activate(string identifier, string password, string hardwareId, string ffdVersion)
@@ -68,9 +68,11 @@ namespace WinPos.Helpers
                         stream.Write(payLoad, 0, payLoad.Length);
                     }
                 
-                    var response = request.GetResponse() as HttpWebResponse;
-                    var stringResponse = GetResponseString(response);
-                    response.Close();
+                    string stringResponse;
+                    using (var response = request.GetResponse() as HttpWebResponse)
+                    {
+                        stringResponse = GetResponseString(response);
+                    }
                     // An empty body or a missing or false "success" field all count as a failed
                     // activation.
                     if (!string.IsNullOrEmpty(stringResponse))
@@ -108,14 +110,15 @@ namespace WinPos.Helpers
                         stream.Write(payLoad, 0, payLoad.Length);
                     }
                     var response = request.GetResponse() as HttpWebResponse;
+                    response.Close();
                 });
         }
         public static int GetExceptionHttpStatus(WebException exception)
         {
-            // Response is null when the request got no HTTP reply, such as on a timeout; the cast
-            // then leads to a NullReferenceException.
+            // Response is null when the request got no HTTP reply, such as on a timeout; the
+            // callers read that as the code 600.
             HttpWebResponse response = (HttpWebResponse)exception.Response;
-            return (int)response.StatusCode;
+            return response == null ? 600 : (int)response.StatusCode;
         }
         public static string GetResponseString(WebResponse response)
         {
@@ -137,9 +140,11 @@ namespace WinPos.Helpers
             request.ContentType = "application / json";
             request.Headers.Add("Authorization", identifier);
             request.Headers.Add("X-HMAC-Signature", AuthManager.Sign(method, url, string.Empty, password));
-            var response = request.GetResponse() as HttpWebResponse;
-            string stringResponse = GetResponseString(response);
-            response.Close();
+            string stringResponse;
+            using (var response = request.GetResponse() as HttpWebResponse)
+            {
+                stringResponse = GetResponseString(response);
+            }
             // An empty reply throws here. A reply without a "url" field throws a
             // NullReferenceException on the ToString call.
             if (string.IsNullOrEmpty(stringResponse))

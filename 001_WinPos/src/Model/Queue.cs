@@ -135,7 +135,7 @@ namespace WinPos.Model
 
         /// <summary>
         /// Setting a printer that reports no error starts the websocket connection in the
-        /// background. A null printer only clears the field.
+        /// background (not on Windows 7). A null printer only clears the field.
         /// </summary>
         public IKkm Printer
         {
@@ -143,8 +143,8 @@ namespace WinPos.Model
             {
                 printer = value;
                 if (printer != null)
-                    if (printer.ErrorCode == 0 || string.IsNullOrWhiteSpace(printer.Error))
-                        Task.Run(()=> InitializeWebSocketAsync());
+                    if (printer.ErrorCode == 0 && string.IsNullOrWhiteSpace(printer.Error))
+                        Task.Run(()=> StartAsync());
 
             }
         }
@@ -219,6 +219,9 @@ namespace WinPos.Model
                 DataContext = vm
             };
             v.ShowDialog();
+            // The dialog is closed: its view model leaves the printer's and the queue's events.
+            SettingsApplied -= vm.OnSettingsAppliedEvent;
+            Printer.SessionStatusChanged -= vm.OnSessionStateChanged;
         }
 
         private void OnOpenSessionNow(object sender, EventArgs e)
@@ -498,9 +501,9 @@ namespace WinPos.Model
         }
 
         /// <summary>
-        /// Retries until connected. A 403 or a non-web error waits one minute before the next
-        /// attempt. Other web errors retry at once after ProcessWebExeption, which also restarts
-        /// the task timer.
+        /// Retries until connected. A 403, a request without an HTTP reply or a non-web error waits
+        /// one minute before the next attempt. Other web errors retry at once after
+        /// ProcessWebExeption, which also restarts the task timer.
         /// </summary>
         public async Task InitializeWebSocketAsync()
         {
@@ -521,7 +524,8 @@ namespace WinPos.Model
                 {
                     ProcessWebExeption(ex);
 
-                    if(ServerRequest.GetExceptionHttpStatus(ex) == 403)
+                    var httpStatus = ServerRequest.GetExceptionHttpStatus(ex);
+                    if (httpStatus == 403 || httpStatus == 600)
                     {
                         await Task.Delay(TimeSpan.FromMinutes(1));
                     }
@@ -637,7 +641,7 @@ namespace WinPos.Model
                 printerResponce.BacklogDocumentFirstDateTime = Printer.BacklogDocumentFirstDateTime;
             }
             // Only the first stored response goes with each request. With three queued results,
-            // one is sent and the list is then cleared by the caller.
+            // one is sent and removed by the caller; the others go with the next requests.
             return JsonConvert.SerializeObject(new
             {
                 printer = printerResponce,
@@ -731,6 +735,7 @@ namespace WinPos.Model
                     var task = db.GetTask(posId);
                     if (!string.IsNullOrEmpty(task))
                     {
+                        check = null;
                         JObject obj = JObject.Parse(task);
                         var version = obj.GetValue("version");
                         if (version != null)
@@ -760,9 +765,7 @@ namespace WinPos.Model
 
                         }
 
-                        // check keeps the value from an earlier pass. If a later task has an
-                        // unknown version or fails to parse, the previous check is validated again
-                        // rather than being null.
+                        // check is null when this task has an unknown version or fails to parse.
                         if (check != null)
                         {
                             try
@@ -836,10 +839,10 @@ namespace WinPos.Model
                 }
 
                 response = ServerRequest.Request("POST", PosId, SecretKey, url, responcesClient, hardwareId);
-                // All responses are cleared even though only the first was serialized. Any results
-                // after the first are dropped from memory, but they were already written by
-                // AddResponseData.
-                responces.Clear();
+                // Only the first response was serialized, so only it is removed; the poll gate sends
+                // the rest with the next requests.
+                if (responces.Count > 0)
+                    responces.RemoveAt(0);
                 if (string.IsNullOrEmpty(response))
                 {
                     taskTimer.Start();
