@@ -82,9 +82,11 @@ namespace WinPos.Tests
                     { ""name"": ""Туфли женские"", ""price"": 4990, ""quantity"": 1, ""total"": 4990, ""vat"": ""0"",
                       ""measure"": 0, ""payment_object"": ""tm"", ""planned_status"": 1,
                       ""mark_code"": { ""gs1m"": ""MDEwNDYwMDQzOTkzMTI1NjIxNU5ocjRCcXI4ck0yUw=="" } },
-                    { ""name"": ""Доставка"", ""price"": 300, ""quantity"": 1, ""total"": 300, ""vat"": ""no"", ""payment_object"": ""service"" }
+                    { ""name"": ""Доставка"", ""price"": 300, ""quantity"": 1, ""total"": 300, ""vat"": ""no"", ""payment_object"": ""service"" },
+                    { ""name"": ""Шоколад"", ""price"": 120, ""quantity"": 1, ""total"": 120, ""vat"": ""20"",
+                      ""mark_code"": { ""ean8"": ""46012345"" } }
                 ],
-                ""payments"": [ { ""type"": ""card"", ""sum"": 5290 } ],
+                ""payments"": [ { ""type"": ""card"", ""sum"": 5410 } ],
                 ""correction_info"": { ""type"": ""forced"", ""base_date"": ""05.03.2024"", ""base_number"": ""Предписание 12"" }
             }";
 
@@ -114,6 +116,34 @@ namespace WinPos.Tests
             Assert.Equal("Предписание 12", check.Correction.CorrectionDocument);
             Assert.Equal(4990m, check.Correction.SumTAX0);
             Assert.Equal(300m, check.Correction.SumTAXNone);
+
+            // An EAN-8 is plain digits, though valid Base64; v2 gives no tax sum and may leave
+            // out the planned status.
+            var chocolate = check.Positions[2];
+            Assert.Equal(Encoding.UTF8.GetBytes("46012345"), chocolate.MarkCode.GetMarkingCode());
+            Assert.Equal(20m, check.Correction.SumTAX20);
+            Assert.Equal(PlaningMarkingStatus.ProductStatusNotChanged, chocolate.PlannedStatus);
+        }
+
+        [Fact]
+        public void CorrectionWithoutPositionsHasNoRateTotals()
+        {
+            const string task = @"{ ""id"": 2005, ""version"": ""v2"", ""intent"": ""sellCorrection"", ""company"": { ""sno"": 0 },
+                ""payments"": [ { ""type"": ""cash"", ""sum"": 100 } ],
+                ""correction_info"": { ""type"": ""self"", ""base_date"": ""05.03.2024"", ""base_number"": ""1"" } }";
+
+            var check = new Check(JsonConvert.DeserializeObject<CheckV2>(task));
+
+            Assert.Null(check.Correction.SumTAX20);
+            Assert.Null(check.Correction.SumTAXNone);
+        }
+
+        [Fact]
+        public void MeasureTextGivesItsUnitsCode()
+        {
+            Assert.Equal(73, new Measure("с").GetNumberValue());
+            Assert.Equal(0, new Measure("Шт.").GetNumberValue());
+            Assert.Equal(80, new Measure("Кбайт").GetNumberValue());
         }
 
         [Fact]

@@ -99,6 +99,12 @@ namespace WinPos.Tests
 
             package.Parameters.PaymentType = 2;
             Assert.Throws<Exception>(() => RPCCheckConverter.ConvertCheck(11, package));
+
+            // Paid by cash and card, the correction line carries the whole sum.
+            package.Parameters.PaymentType = 1;
+            package.Payments.Cash = 200;
+            package.Payments.ElectronicPayment = 1000;
+            Assert.Equal(1200m, Assert.Single(RPCCheckConverter.ConvertCheck(12, package).Positions).Total);
         }
 
         [Fact]

@@ -65,14 +65,23 @@ namespace WinPos.Helpers
                 // A non-string argument throws InvalidCastException here and again in the catch,
                 // so it reaches the caller.
                 var bytes = Convert.FromBase64String((string)obj);
-                return Encoding.UTF8.GetString(bytes);
+                return IsMarkingCodeText(bytes) ? Encoding.UTF8.GetString(bytes) : (string)obj;
             }
             catch
             {
-                // Any decoding failure falls back to the raw value; plain text that happens to be
-                // valid Base64 is still decoded.
+                // Any decoding failure falls back to the raw value, as does plain text that is
+                // also valid Base64.
                 return (string)obj;
             }
+        }
+
+        /// <summary>
+        /// A marking code is printable ASCII with group separators (29). Plain text that is also
+        /// valid Base64, such as an EAN-8 "46012345", decodes to bytes that are not.
+        /// </summary>
+        public static bool IsMarkingCodeText(byte[] bytes)
+        {
+            return bytes.All(b => b == 29 || (b >= 32 && b <= 126));
         }
 
     }

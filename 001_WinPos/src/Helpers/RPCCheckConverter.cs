@@ -143,14 +143,13 @@ namespace WinPos.Helpers
                 SNO = check1C.Parameters.TaxVariant
             };
             check.Positions = new List<Position>();
-            // The correction is printed as one line whose price is the first non-zero payment.
-            // With no non-zero payment, Payments[0] throws.
+            // The correction is printed as one line whose price is the total of the payments.
             var position = new Position
             {
                 Name = "Коррекция",
                 Quantity = 1m,
-                Price = check.Payments[0].Sum,
-                Total = check.Payments[0].Sum
+                Price = check.Payments.Sum(x => x.Sum),
+                Total = check.Payments.Sum(x => x.Sum)
             };
             check.Positions.Add(position);
             check.NormolizeStrings();

@@ -509,11 +509,12 @@ namespace WinPos.Model
                     // The numeric planned status is cast directly, so a value that is not defined
                     // in PlaningMarkingStatus passes through unchanged.
                     position.PlannedStatus = (PlaningMarkingStatus)p.PlannedStatus;
-                    // v2 sends only the rate string, so Vat.Sum keeps its default. Rates other
-                    // than "no" and "0" therefore total from that default in GetCorrectionTaxSum.
+                    // v2 sends only the rate string, so the tax is taken out of the total at the
+                    // rate's percent: "20" and "120" (20/120) give total * 20 / 120.
                     position.Vat = new Vat
                     {
-                        Number = p.Vat
+                        Number = p.Vat,
+                        Sum = int.TryParse(p.Vat, out var rate) ? Math.Round(p.Total * (rate % 100) / (100 + rate % 100), 2) : 0m
                     };
 
                     if (p.AgentInfo != null)
@@ -712,7 +713,7 @@ namespace WinPos.Model
         /// Totals one rate across the positions whose Vat.Number equals taxType. For the "no" and
         /// "0" rates the position Totals are summed, since there is no tax amount to add. For every
         /// other rate, Vat.Sum is summed. Example: two "20" positions with Vat.Sum 10 and 5 give
-        /// 15. Every position must have a non-null Vat, and positions must be non-null.
+        /// 15. Every position must have a non-null Vat; without positions every total is null.
         /// </summary>
         public decimal? GetCorrectionTaxSum(List<Position> positions, string taxType)
         {
@@ -721,7 +722,7 @@ namespace WinPos.Model
             {
                 selector = x => x.Total;
             }
-            decimal arg = positions.Where(x => x.Vat.Number == taxType).Sum(selector);
+            decimal arg = positions?.Where(x => x.Vat.Number == taxType).Sum(selector) ?? 0m;
             // A zero total comes back as null, so a rate that no position uses stays unset on the
             // Correction rather than reading 0.
             return !(arg == new decimal()) ? new decimal?(arg) : new decimal?();

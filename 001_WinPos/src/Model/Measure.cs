@@ -119,19 +119,21 @@ namespace WinPos.Model
 			// GetPrintValue.
 			if (string.IsNullOrEmpty(printValue)) throw KKMExceptionExtension.FromCode(-10015);
 
-			// A trailing dot is cut but the rest keeps its case, while text without a dot is
-			// lowered; "шт." becomes "шт", "КГ" becomes "кг", but "КВ. М." stays upper case and
-			// finds no match.
+			// A trailing dot is cut and text without a dot is lowered; "шт." becomes "шт", "КГ"
+			// becomes "кг". The table is searched ignoring case, so "Шт." and "Кбайт" match too.
 			var tempValue = printValue.EndsWith(".")
 				? printValue.Substring(0, printValue.Length - 1)
 				: printValue.ToLower();
 
 			try
 			{
-				// Prefix match in table order, so the first entry that starts with the text wins:
-				// "к" gives 11 (кг) before кв. см or куб. м. The 255 entry is an empty string, so
-				// only an empty search text could match it, and that case was rejected above.
-				var item = validMeasureunits.First(x => x.Value.StartsWith(tempValue));
+				// An entry equal to the text wins ("с" gives 73, not 20 for "см"); otherwise the
+				// first entry in table order that starts with the text: "к" gives 11 (кг) before
+				// кв. см or куб. м. The 255 entry is an empty string, so only an empty search text
+				// could match it, and that case was rejected above.
+				var item = validMeasureunits
+					.OrderByDescending(x => string.Equals(x.Value, tempValue, System.StringComparison.OrdinalIgnoreCase))
+					.First(x => x.Value.StartsWith(tempValue, System.StringComparison.OrdinalIgnoreCase));
 				return item.Key;
 			}
 			catch (System.InvalidOperationException)

@@ -256,7 +256,7 @@ namespace WinPos.Model
 		/// </summary>
 		[JsonProperty("planned_status", DefaultValueHandling = DefaultValueHandling.Ignore)]
 		[DefaultValue(255)]
-		public int PlannedStatus { get; set; }
+		public int PlannedStatus { get; set; } = 255;
 	}
 
 	/// <summary>
@@ -585,10 +585,11 @@ namespace WinPos.Model
 					byte[] result;
 					try
 					{
-						// A code that is valid Base64 is decoded to raw bytes; anything else is
-						// sent as its UTF-8 text. A plain code that happens to be valid Base64 is
-						// therefore decoded too, e.g. "abcd" gives three bytes, not four.
+						// A code that is valid Base64 and decodes to marking code text is sent
+						// decoded; anything else, such as an EAN-8 "46012345", as its UTF-8 text.
 						result = System.Convert.FromBase64String(value);
+						if (!Helpers.MarkingCodeParser.IsMarkingCodeText(result))
+							result = System.Text.Encoding.UTF8.GetBytes(value);
 					}
 					catch
 					{
