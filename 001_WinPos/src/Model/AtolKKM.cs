@@ -949,6 +949,10 @@ namespace WinPos.Model
             {
                 BacklogDocumentFirstDateTime = ((DateTime)documentDate).ToString("yyyy-MM-dd HH:mm");
             }
+            else
+            {
+                BacklogDocumentFirstDateTime = null;
+            }
         }
 
         /// <summary>

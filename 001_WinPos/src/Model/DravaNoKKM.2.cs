@@ -1289,6 +1289,7 @@ namespace WinPos.Model
             this.SetCashier(new Check { Cashier = this.SessionCashier });
 
             driver.FNOpenSession();
+            this.ProcessError();
 
             this.WaitingAdvancedMode();
             this.AfterFnOperationStateCheck();

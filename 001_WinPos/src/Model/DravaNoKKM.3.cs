@@ -332,6 +332,7 @@ namespace WinPos.Model
             driver.FNAddTag();
             ProcessError();
 
+            driver.TagNumber = 1084;
             driver.FNSendSTLVTag();
             ProcessError();
 
@@ -813,6 +814,8 @@ namespace WinPos.Model
                 SetTagValue(1273, check.OperatingCheckProps.TimeStamp, true, typeof(DateTime));
             }
 
+            // The nested tags changed TagNumber, so the compound tag's own number is set again.
+            driver.TagNumber = 1270;
             driver.FNSendSTLVTag();
             ProcessError();
         }

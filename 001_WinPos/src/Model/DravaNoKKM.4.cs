@@ -50,6 +50,8 @@ namespace WinPos.Model
 				}
 			}
 
+			// The nested tags changed TagNumber, so the block's own number is set again.
+			driver.TagNumber = 1261;
 			driver.FNSendSTLVTag();
 			ProcessError();
 		}

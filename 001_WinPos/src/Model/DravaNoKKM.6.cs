@@ -357,11 +357,11 @@ namespace WinPos.Model
             checkNumber = driver.OpenDocumentNumber;
 
             driver.FNGetCurrentSessionParams(); // узнаем № сессии
+            ProcessError();
             sessionNumber = driver.SessionNumber;
 
-            // The errors from FNGetCurrentSessionParams and FNGetUnconfirmedDocCount are not
-            // checked, so their values are read as the driver leaves them.
             driver.FNGetUnconfirmedDocCount();
+            ProcessError();
 
             var backlogDocumentCounter = driver.DocumentCount;
 
@@ -378,6 +378,7 @@ namespace WinPos.Model
             if(backlogDocumentCounter > 0)
             {
                 driver.FNGetInfoExchangeStatus();
+                ProcessError();
                 var docNumber = driver.DocumentNumber;
                 // A month or day of 0 is replaced by 1 so the DateTime constructor does not throw;
                 // for example, year 2024 with month 0 and day 0 becomes the 1st of January.

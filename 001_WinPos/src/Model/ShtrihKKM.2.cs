@@ -44,8 +44,10 @@ namespace WinPos.Model
             };
             checkNumber = driver.OpenDocumentNumber;
             driver.FNGetCurrentSessionParams();
+            ProcessError();
             sessionNumber = driver.SessionNumber;
             driver.FNGetUnconfirmedDocCount();
+            ProcessError();
             var backlogDocumentCounter = driver.DocumentCount;
             dynamic result = new ExpandoObject();
             result.CheckNumber = checkNumber;
@@ -56,6 +58,7 @@ namespace WinPos.Model
             if (backlogDocumentCounter > 0)
             {
                 driver.FNGetInfoExchangeStatus();
+                ProcessError();
                 var backlogDocumentFirstNumber = driver.DocumentNumber;
                 // Zero month or day from the device would make the DateTime constructor throw, so
                 // each falls back to 1.

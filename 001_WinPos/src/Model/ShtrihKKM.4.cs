@@ -779,10 +779,9 @@ namespace WinPos.Model
         public void OnCheckGet(object sender, PrinterChechResponceEventArgs args)
         {
             ReflectionHelper();
-            // Clearing this releases the wait loop in Process, so check must be assigned before
-            // the loop reads it. Here it is assigned right after, with no synchronisation.
-            waitingForTask = false;
+            // Clearing this releases the wait loop in Process, so check is assigned first.
             check = args.Check;
+            waitingForTask = false;
         }
 
         /// <summary>
@@ -973,8 +972,15 @@ namespace WinPos.Model
         ~ShtrihKKM()
         {
             // The finalizer calls ReleaseDevice directly, without disposedValue, so an object that
-            // was not disposed disconnects the driver during finalization.
-            ReleaseDevice();
+            // was not disposed disconnects the driver during finalization. A driver error there
+            // must not end the process.
+            try
+            {
+                ReleaseDevice();
+            }
+            catch (KKMException)
+            {
+            }
         }
 
         #endregion DESTRUCTORS
@@ -1160,8 +1166,8 @@ namespace WinPos.Model
             int? documentNumber = null;
             DateTime? documentDate = null;
 
-            // The counter and the first unsent document are filled in by ref. The date is copied
-            // only when one is returned, so the previous value is kept when there is no backlog.
+            // The counter and the first unsent document are filled in by ref. With no backlog no
+            // date is returned, and the first unsent date is cleared.
             GetBacklogDocumentsInfo(ref counter, ref documentNumber, ref documentDate);
 
             BacklogDocumentsCounter = counter;
@@ -1169,6 +1175,10 @@ namespace WinPos.Model
             if (documentDate != null)
             {
                 BacklogDocumentFirstDateTime = ((DateTime)documentDate).ToString("yyyy-MM-dd HH:mm");
+            }
+            else
+            {
+                BacklogDocumentFirstDateTime = null;
             }
         }
 
@@ -1540,8 +1550,12 @@ namespace WinPos.Model
                     ErrorCode = driver.ErrorCode;
                     readyToWork = false;
 
-                    // There is a 1 s pause between reconnection attempts. After the last pass, the
-                    // method returns without throwing even if the link is still down.
+                    // There is a 1 s pause between reconnection attempts. After the last pass the
+                    // link error goes to the caller.
+                    if (i == 3)
+                    {
+                        throw;
+                    }
                     System.Threading.Thread.Sleep(1000);
                     continue;
                 }

@@ -332,6 +332,7 @@ namespace WinPos.Model
             driver.FNAddTag();
             ProcessError();
 
+            driver.TagNumber = 1084;
             driver.FNSendSTLVTag();
             ProcessError();
 

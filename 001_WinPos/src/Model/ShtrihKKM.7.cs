@@ -47,10 +47,12 @@ namespace WinPos.Model
 
 			driver.Password = SysadminPassword;
 			driver.FNBeginOpenSession();
+			ProcessError();
 			// The cashier has to be set between FNBeginOpenSession and FNOpenSession so it goes
 			// into the shift opening report.
 			SetCashier(CommandCashierToCheckCashier(command));
 			driver.FNOpenSession();
+			ProcessError();
 			WaitingAdvancedMode();
 			AfterFnOperationStateCheck();
 			// The session state is read again after opening, and the 1C flag and its event are

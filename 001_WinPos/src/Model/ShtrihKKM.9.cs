@@ -152,13 +152,12 @@ namespace WinPos.Model
 		{
 			driver.Password = SysadminPassword;
 			driver.FNGetStatus();
+			ProcessError();
 			DateTime date = driver.Date;
 			DateTime time = driver.Time;
 			// The device returns the date and the time as separate values, which are joined here
 			// with seconds precision into the ISO-like string the caller expects.
 			dateTime = new DateTime(date.Year, date.Month, date.Day, time.Hour, time.Minute, time.Second).ToString("yyyy-MM-ddTHH:mm:ss");
-			// ProcessError runs only after the second driver call, so an error from FNGetStatus
-			// may go unreported if the session-params call succeeds.
 			driver.FNGetCurrentSessionParams();
 			ProcessError();
 			checkNumber = driver.ReceiptNumber;

@@ -49,6 +49,8 @@ namespace WinPos.Model
 				SetTagValue(1272, check.OperatingCheckProps.Value, true, null);
 			}
 
+			// The nested tags changed TagNumber, so the composite's own number is set again.
+			driver.TagNumber = 1270;
 			driver.FNSendSTLVTag();
 			ProcessError();
 		}
@@ -99,6 +101,8 @@ namespace WinPos.Model
 				}
 			}
 
+			// The nested tags changed TagNumber, so the composite's own number is set again.
+			driver.TagNumber = 1261;
 			driver.FNSendSTLVTag();
 			ProcessError();
 		}
@@ -284,8 +288,8 @@ namespace WinPos.Model
 		/// <summary>
 		/// Finds anchorString from startIndex and inserts the literal text "&lt;0x1d&gt;" before it
 		/// unless the preceding char is already a control character. anchorPosition is updated only
-		/// when the anchor is found. An anchor at index 0 has no preceding char, so position - 1 is
-		/// out of range.
+		/// when the anchor is found. An anchor at index 0 has no preceding char and gets no
+		/// separator.
 		/// </summary>
 		private string AddMarkingCodeSeparator(string codeString, string anchorString, int startIndex, ref int anchorPosition)
 		{
@@ -300,7 +304,7 @@ namespace WinPos.Model
 
 			// A control char such as char 29 in front of the anchor means a separator is already
 			// there, so none is added.
-			if (!Char.IsControl(Convert.ToChar(codeString[position - 1])))
+			if (position > 0 && !Char.IsControl(Convert.ToChar(codeString[position - 1])))
 			{
 				codeString = codeString.Insert(position, "<0x1d>");
 			}
