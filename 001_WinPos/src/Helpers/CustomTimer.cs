@@ -64,11 +64,12 @@ namespace WinPos.Helpers
         {
             if (pendingIntervalValue != null)
             {
-                // Setting Interval and then leaving the timer stopped means that after an interval
-                // change the timer does not repeat until Start is called again.
+                // The timer is stopped to take the new interval and, unless Stop was called, started
+                // again, so it keeps repeating with it.
                 timer.Stop();
                 timer.Interval = pendingIntervalValue.Value;
                 pendingIntervalValue = null;
+                if (isStarted) timer.Start();
             }
             expired = true;
             TimerExpired?.Invoke(this, null);

@@ -24,8 +24,8 @@ namespace WinPos.Helpers
             }
             else
             {
-                // A decrement stops at 0, not at minValue, so with min 5 a value of 5 becomes 4.
-                validvalue = Math.Max(validvalue - 1, 0);
+                // A decrement stops at minValue, and never goes below 0: with min 5, 5 stays 5.
+                validvalue = Math.Max(validvalue - 1, Math.Max(minValue, 0));
             }
 
             return validvalue;

@@ -43,8 +43,7 @@ namespace WinPos.Helpers
         }
         
         /// <summary>
-        /// This constructor leaves execute null, so calling Execute on a command built this way
-        /// throws NullReferenceException.
+        /// This constructor leaves execute null: a command built this way cannot execute.
         /// </summary>
         public RelayCommand(object removePrinter)
         {
@@ -58,12 +57,12 @@ namespace WinPos.Helpers
         [System.Diagnostics.DebuggerStepThrough]
         public bool CanExecute(object parameter)
         {
-            return this.canExecute == null || this.canExecute(parameter);
+            return this.execute != null && (this.canExecute == null || this.canExecute(parameter));
         }
 
         public void Execute(object parameter)
         {
-            this.execute(parameter);
+            this.execute?.Invoke(parameter);
         }
 
         #endregion

@@ -132,6 +132,12 @@ namespace WinPos.Helpers
         /// <param name="args"></param>
         private void OnCheckForUpdateEvent(UpdateInfoEventArgs args)
         {
+            // The next check waits only while the update window is open ("Позже" starts it).
+            if (args == null || !args.IsUpdateAvailable)
+            {
+                timer.Start();
+            }
+
             if (args == null)
             {
                 return;
