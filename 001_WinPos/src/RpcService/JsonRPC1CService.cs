@@ -74,6 +74,9 @@ namespace WinPos.RpcService
         private object result;
         private Action<StreamWriter, string> action;
 
+        /// <summary>
+        /// Seconds a call waits for its register's answer.
+        /// </summary>
         private const int WaitTime = 500;
 
         public JsonRpc1CService()
@@ -185,7 +188,12 @@ namespace WinPos.RpcService
 
         private object WaitForResult()
         {
-            waitHandler.WaitOne();
+            // A call that no register answers, such as one for an unknown deviceID, does not hold
+            // the service for good.
+            if (!waitHandler.WaitOne(TimeSpan.FromSeconds(WaitTime)))
+            {
+                throw new JsonRpcException(-32000, "Нет ответа от ККМ", null);
+            }
             CheckErrors();
             return result;
         }

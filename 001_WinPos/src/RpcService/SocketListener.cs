@@ -39,8 +39,9 @@ namespace WinPos.RpcService
                     }
 
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    Logger.Error($"RPC: {ex.Message}");
                 }
             }
 
