@@ -25,7 +25,7 @@ namespace WinPos.Helpers
         public static void CheckStatusAgentUEMService()
         {
             Logger.Info($"Проверка состояния службы АТОЛ UEM: Агент");
-            ServiceController driverService = new ServiceController(DriverAgentUEMServeceName);
+            using ServiceController driverService = new ServiceController(DriverAgentUEMServeceName);
             // Reset first so a failed or thrown check never leaves a stale true from an earlier
             // call.
             ServiceStatusIsRunning = false;

@@ -82,17 +82,23 @@ namespace WinPos.Helpers
                 FFF.setSingleSetting("ComFile", port);
             }
 
-            // The settings must be applied before open; an exception from open or the query skips
-            // close and destroy.
+            // The settings must be applied before open; the driver is closed and destroyed even
+            // when open or the query throws.
             FFF.applySingleSettings();
-            FFF.open();
-            deviceSettingsDB = FFF.getSettings();
+            try
+            {
+                FFF.open();
+                deviceSettingsDB = FFF.getSettings();
 
-            FFF.setParam(65587, 16);
-            FFF.queryData();
-            serialNemberDB = FFF.getParamString(65559);
-            FFF.close();
-            FFF.destroy();
+                FFF.setParam(65587, 16);
+                FFF.queryData();
+                serialNemberDB = FFF.getParamString(65559);
+            }
+            finally
+            {
+                FFF.close();
+                FFF.destroy();
+            }
         }
     }
 }

@@ -34,8 +34,7 @@ namespace WinPos.Helpers
             // machine.
             var driver = (KKTDrvLib.KKTDrv)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("83FCE8F3-B1D4-4F26-9B60-43AEAA60908B")));
             driver.GetCountLD();
-            // The bound is inclusive, so the loop also visits index LDCount.
-            for (int i = 0; i <= driver.LDCount; ++i)
+            for (int i = 0; i < driver.LDCount; ++i)
             {
                 driver.LDIndex = i;
                 // SetActiveLD has to come before GetParamLD so the LD* properties read below
@@ -61,8 +60,9 @@ namespace WinPos.Helpers
                     LogOn = driver.LogOn,
                 };
 
-                // Only a device that reports a live connection can be matched by serial number;
-                // others are skipped.
+                // Only a device that connects can be matched by serial number; others are
+                // skipped.
+                driver.Connect();
                 if (driver.Connected)
                 {
                     driver.ReadSerialNumber();
@@ -77,6 +77,7 @@ namespace WinPos.Helpers
                     }
                 }                
             }
+            Marshal.ReleaseComObject(driver);
         }
     }
 }

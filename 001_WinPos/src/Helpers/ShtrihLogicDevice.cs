@@ -35,7 +35,7 @@ namespace WinPos.Helpers
         {
             var driver = new DrvFR();
             driver.GetCountLD();
-            for (int i = 0; i <= driver.LDCount; ++i)
+            for (int i = 0; i < driver.LDCount; ++i)
             {
                 driver.LDIndex = i;
                 driver.SetActiveLD();
@@ -59,6 +59,7 @@ namespace WinPos.Helpers
                     LogOn = driver.LogOn,
                 };
 
+                driver.Connect();
                 if (driver.Connected)
                 {
                     driver.ReadSerialNumber();
