@@ -427,7 +427,7 @@ namespace WinPos.DAL
             if (dbConnection.State != System.Data.ConnectionState.Open) Connect();
             using (var cmd = dbConnection.CreateCommand())
             {
-                // A bool parameter is stored as the integer 1 (InsertCheck); older rows hold 'true'.
+                // A bool parameter is stored as the integer 1 (InsertCheck); the text 'true' matches too.
                 cmd.CommandText = "Delete from Checks where Is1CCommand = 'true' OR Is1CCommand = 1";
                 cmd.ExecuteNonQuery();
             }
