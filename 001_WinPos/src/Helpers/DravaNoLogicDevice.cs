@@ -66,12 +66,12 @@ namespace WinPos.Helpers
                 if (driver.Connected)
                 {
                     driver.ReadSerialNumber();
-                    string serway = driver.SerialNumber;
+                    string serialNumber = driver.SerialNumber;
                     // Disconnects after reading the serial so the next device can be made active.
                     driver.Disconnect();
                     // With no stored serial every connected device overwrites the result, so the
                     // last connected one wins.
-                    if (String.IsNullOrWhiteSpace(serialNumberDB) || serialNumberDB == serway)
+                    if (String.IsNullOrWhiteSpace(serialNumberDB) || serialNumberDB == serialNumber)
                     {
                         deviceSettingsDB = Newtonsoft.Json.JsonConvert.SerializeObject(logicDevice);
                     }

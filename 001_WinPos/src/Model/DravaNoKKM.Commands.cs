@@ -100,23 +100,23 @@ namespace WinPos.Model
 			};
 			// The checking result for the code is read from the driver right after this call, so
 			// nothing may touch the driver between the two.
-			var processingKMResultLocal = BeginCheckingMarkingCode((PlaningMarkingStatus)requestKM.PlannedStatus, (decimal)requestKM.Quantity, measure, markCode, requestKM.FractionalQuantity, requestKM.NotSendToServer);
+			var checkResult = BeginCheckingMarkingCode((PlaningMarkingStatus)requestKM.PlannedStatus, (decimal)requestKM.Quantity, measure, markCode, requestKM.FractionalQuantity, requestKM.NotSendToServer);
 			int serverCheckingStatus = driver.KMServerCheckingStatus;
 			// The result is kept in a field so that a later GetProcessingKMResult returns it; each
 			// new request overwrites the previous one.
 			processingKMResult.GUID = requestKM.GUID;
 			// Only a server checking status of 15 counts as success; any other value is reported
 			// as wrong request parameters, with the raw status kept in ResultCode.
-			processingKMResult.Result = serverCheckingStatus == 15;
+			processingKMResult.Result = serverCheckingStatus == KMStatusInfo.Ok;
 			processingKMResult.ResultCode = serverCheckingStatus;
-			processingKMResult.StatusInfo = serverCheckingStatus == 15 ? KMStatusInfo.Ok : KMStatusInfo.WrongRequestParameters;
+			processingKMResult.StatusInfo = serverCheckingStatus == KMStatusInfo.Ok ? KMStatusInfo.Ok : KMStatusInfo.WrongRequestParameters;
 			// A MarkingType2 of zero means no handling is needed; any other value makes handling
 			// mandatory.
 			processingKMResult.HandleCode = driver.MarkingType2 == 0 ? KMHandleCode.No : KMHandleCode.Mandatory;
 			return new
 			{
-				FractionalQuantityUsed = processingKMResultLocal.Item1,
-				NotSendToServerUsed = processingKMResultLocal.Item2
+				FractionalQuantityUsed = checkResult.Item1,
+				NotSendToServerUsed = checkResult.Item2
 			};
 		}
 
@@ -168,20 +168,20 @@ namespace WinPos.Model
 			driver.Password = SysadminPassword;
 			driver.GetECRStatus();
 			ProcessError();
-			int eCRMode = driver.ECRMode;
+			int ecrMode = driver.ECRMode;
 			// Device mode 4 maps to shift state 1, mode 3 to shift state 3, and every other mode
 			// to shift state 2.
-			if (eCRMode == 4)
+			if (ecrMode == (int)ShtrihKkmMode.CLOSED_SESSION)
 			{
-				shiftState = 1;
+				shiftState = (int)RpcShiftStateEnum.CLOSED_SESSION;
 			}
-			else if (eCRMode == 3)
+			else if (ecrMode == (int)ShtrihKkmMode.OPEN_SESSION_EXPIRED)
 			{
-				shiftState = 3;
+				shiftState = (int)RpcShiftStateEnum.SESSION_EXPIRED;
 			}
 			else
 			{
-				shiftState = 2;
+				shiftState = (int)RpcShiftStateEnum.OPEN_SESSION;
 			}
 			// The password is set again before the second command, as every driver call in this
 			// class does.
@@ -358,23 +358,23 @@ namespace WinPos.Model
 					break;
 				case "GetDocumentOutputParametersAdditionals":
 				{
-					int checkNumber2 = 0;
-					string dateTime3 = string.Empty;
-					RPC_GetDocumentOutputParametersAdditionals(ref checkNumber2, ref dateTime3);
+					int checkNumber = 0;
+					string dateTime = string.Empty;
+					RPC_GetDocumentOutputParametersAdditionals(ref checkNumber, ref dateTime);
 					CommandResponce?.Invoke(this, new RpcEventResultArgs
 					{
-						Data = new { CheckNumber = checkNumber2, DateTime = dateTime3 }
+						Data = new { CheckNumber = checkNumber, DateTime = dateTime }
 					});
 					break;
 				}
 				case "GetOutputParametersAdditionalsStateInfo":
 				{
-					int state2 = 0;
-					string dateTime2 = string.Empty;
-					RPC_GetOutputParametersAdditionalsStateInfo(ref state2, ref dateTime2);
+					int shiftState = 0;
+					string shiftDateTime = string.Empty;
+					RPC_GetOutputParametersAdditionalsStateInfo(ref shiftState, ref shiftDateTime);
 					CommandResponce?.Invoke(this, new RpcEventResultArgs
 					{
-						Data = new { ShiftState = state2, ShiftDateTime = dateTime2 }
+						Data = new { ShiftState = shiftState, ShiftDateTime = shiftDateTime }
 					});
 					break;
 				}
@@ -386,16 +386,16 @@ namespace WinPos.Model
 					break;
 				case "GetOutputParametersAdditionalsOperationCounters":
 				{
-					OperationCounters countersType = new OperationCounters();
+					OperationCounters countersType1 = new OperationCounters();
 					OperationCounters countersType2 = new OperationCounters();
 					OperationCounters countersType3 = new OperationCounters();
 					OperationCounters countersType4 = new OperationCounters();
-					RPC_GetOutputParametersAdditionalsOperationCounters(ref countersType, ref countersType2, ref countersType3, ref countersType4);
+					RPC_GetOutputParametersAdditionalsOperationCounters(ref countersType1, ref countersType2, ref countersType3, ref countersType4);
 					CommandResponce?.Invoke(this, new RpcEventResultArgs
 					{
 						Data = new
 						{
-							CountersType1 = countersType.ToObject(),
+							CountersType1 = countersType1.ToObject(),
 							CountersType2 = countersType2.ToObject(),
 							CountersType3 = countersType3.ToObject(),
 							CountersType4 = countersType4.ToObject()

@@ -70,7 +70,7 @@ namespace WinPos.Model
              */
             switch (ecrMode)
             {
-                case 2:
+                case (int)ShtrihKkmMode.OPEN_SESSION:
                     // The single & evaluates both sides, so the receipt count is read from the
                     // device even when the close-by-count option is off.
                     if (this.IsCountCheckToCloseShift & this.GetCountCheckPerShift() >= this.CountCheckToCloseShift)
@@ -93,7 +93,7 @@ namespace WinPos.Model
                     return;
                 // After closing the expired shift, control falls out of the switch and a new shift
                 // is opened below. Any other mode also reaches that opening, without a close.
-                case 3:
+                case (int)ShtrihKkmMode.OPEN_SESSION_EXPIRED:
                     LoggerHelper("\tСмена превысила 24 часа");
 
                     this.CheckShiftIsOpenFrom1C();
@@ -396,7 +396,7 @@ namespace WinPos.Model
                     numberFN = int.Parse(responce.DocumentNumber),
                     sessionNumber = int.Parse(responce.Session),
                     docFiscalSign = responce.FiscalId,
-                    fnsWebSite = "www.nalog.ru"
+                    fnsWebSite = KkmConstants.AddressSiteInspections
                 };
                 
             }
@@ -571,7 +571,7 @@ namespace WinPos.Model
                 {
                     driver.GetShortECRStatus();
 
-                    if (driver.ECRAdvancedMode != 5)
+                    if (driver.ECRAdvancedMode != (int)ShtrihKkmAdvancedMode.PRINT)
                         return;
 
                     Thread.Sleep(100);
@@ -598,9 +598,9 @@ namespace WinPos.Model
 
             bool kktCoverOpened = driver.LidPositionSensor;
             // Sub-modes 1 and 2 count as not ready, just like an open cover.
-            bool cashierMode = new[] { 1, 2 }.Contains(driver.ECRAdvancedMode);
+            bool noPaper = new[] { (int)ShtrihKkmAdvancedMode.NO_PAPER_PASSIVE, (int)ShtrihKkmAdvancedMode.NO_PAPER_ACTIVE }.Contains(driver.ECRAdvancedMode);
 
-            return !kktCoverOpened && !cashierMode;
+            return !kktCoverOpened && !noPaper;
         }
 
         private void ReadTable(int tableNumber, int fieldNumber)
@@ -805,45 +805,45 @@ namespace WinPos.Model
             // Each set bit adds its own index to the list. For example, "5" (binary 101) gives
             // "0,2", and "0" gives an empty string.
             var bit = new BitArray(new byte[] { byte.Parse(taxVariantRawData) });
-            var strby = new List<string>();
+            var bitNumbers = new List<string>();
 
             // ОСНО
             if (bit.Get(0))
             {
-                strby.Add("0");
+                bitNumbers.Add("0");
             }
 
             // УСН доход
             if (bit.Get(1))
             {
-                strby.Add("1");
+                bitNumbers.Add("1");
             }
 
             // УСН доход-расход
             if (bit.Get(2))
             {
-                strby.Add("2");
+                bitNumbers.Add("2");
             }
 
             // ЕНВД
             if (bit.Get(3))
             {
-                strby.Add("3");
+                bitNumbers.Add("3");
             }
 
             // ЕСН
             if (bit.Get(4))
             {
-                strby.Add("4");
+                bitNumbers.Add("4");
             }
 
             // ПСН
             if (bit.Get(5))
             {
-                strby.Add("5");
+                bitNumbers.Add("5");
             }
 
-            return string.Join(",", strby.ToArray());
+            return string.Join(",", bitNumbers.ToArray());
         }
 
         /// <summary>
@@ -856,51 +856,51 @@ namespace WinPos.Model
             // Same bit-to-index mapping as the tax variants. For example, "64" gives "6". Bit 7 is
             // not read.
             var bit = new BitArray(new byte[] { byte.Parse(agentRawData) });
-            var strby = new List<string>();
+            var bitNumbers = new List<string>();
 
             // Банковский платежный агент
             if (bit.Get(0))
             {
-                strby.Add("0");
+                bitNumbers.Add("0");
             }
 
             // Банковский платежный субагент
             if (bit.Get(1))
             {
-                strby.Add("1");
+                bitNumbers.Add("1");
             }
 
             // Платежный агент
             if (bit.Get(2))
             {
-                strby.Add("2");
+                bitNumbers.Add("2");
             }
 
             // Платежный субагент
             if (bit.Get(3))
             {
-                strby.Add("3");
+                bitNumbers.Add("3");
             }
 
             // Поверенный
             if (bit.Get(4))
             {
-                strby.Add("4");
+                bitNumbers.Add("4");
             }
 
             // Комиссионер
             if (bit.Get(5))
             {
-                strby.Add("5");
+                bitNumbers.Add("5");
             }
 
             // Агент
             if (bit.Get(6))
             {
-                strby.Add("6");
+                bitNumbers.Add("6");
             }
 
-            return string.Join(",", strby.ToArray());
+            return string.Join(",", bitNumbers.ToArray());
         }
 
         /// <summary>
@@ -942,13 +942,13 @@ namespace WinPos.Model
                 LoggerHelper($"\tПодрежим: {driver.ECRAdvancedMode} - {driver.ECRAdvancedModeDescription}");
 
                 //  Если инфляр перед отправкой в ОФД не распечатался из-за отсутствия бумаги, необходимо вызвать драйверную команду Продолжить печать
-                if (ecrAdvancedMode == 3)
+                if (ecrAdvancedMode == (int)ShtrihKkmAdvancedMode.AFTER_NO_PAPER_ACTIVE)
                 {
                     LoggerHelper("Выполняем команду \"Продолжить печать\" ");
                     driver.ContinuePrint();
                 }
 
-                if (ecrAdvancedMode != 5 && ecrAdvancedMode != 4)
+                if (ecrAdvancedMode != (int)ShtrihKkmAdvancedMode.PRINT && ecrAdvancedMode != (int)ShtrihKkmAdvancedMode.PRINT_LONG)
                 {
                     break;
                 }
@@ -1078,8 +1078,7 @@ namespace WinPos.Model
             switch (isString)
             {
                 case false:
-                    int ffdVersionRawDataInt = this.ReadTableDataInt(TableRegionalSettings, TableRegionalSettings);
-                    ffdVersionRawData = ffdVersionRawDataInt.ToString();
+                    ffdVersionRawData = this.ReadTableDataInt(TableRegionalSettings, TableRegionalSettings).ToString();
                     break;
                 default:
                     ffdVersionRawData = this.ReadTableData(TableRegionalSettings, TableRegionalSettings);
@@ -1177,8 +1176,7 @@ namespace WinPos.Model
 
             // Date and time are separate driver fields joined into an ISO-like string without a
             // time zone.
-            string result = $"{driver.Date:yyyy-MM-dd}T{driver.Time:HH:mm:ss}";
-            return result;
+            return $"{driver.Date:yyyy-MM-dd}T{driver.Time:HH:mm:ss}";
         }
 
         /// <summary>
@@ -1195,8 +1193,7 @@ namespace WinPos.Model
 
             this.ProcessError();
 
-            string result = $"{driver.Date:yyyy-MM-dd}T{driver.Time:HH:mm:ss}";
-            return result;
+            return $"{driver.Date:yyyy-MM-dd}T{driver.Time:HH:mm:ss}";
         }
 
         /// <summary>
@@ -1252,7 +1249,7 @@ namespace WinPos.Model
             driver.Password = SysadminPassword;
             // The font number is read from table 8 field 3, so the width matches the font used for
             // printing.
-            driver.FontType = this.ReadTableDataInt(8, 3);
+            driver.FontType = this.ReadTableDataInt(TableControlFonts, 3);
             driver.GetFontMetrics();
 
             this.ProcessError();
@@ -1365,22 +1362,22 @@ namespace WinPos.Model
             // the value from the previous call, and the tag is sent with those.
             if (type == typeof(byte))
             {
-                driver.TagType = 0;
+                driver.TagType = TagTypeByte;
                 driver.TagValueInt = Convert.ToInt32(tagValue);
             }
             if (type == typeof(int))
             {
-                driver.TagType = 2;
+                driver.TagType = TagTypeUint32;
                 driver.TagValueInt = Convert.ToInt32(tagValue);
             }
             if (type == typeof(string))
             {
-                driver.TagType = 7;
+                driver.TagType = TagTypeString;
                 driver.TagValueStr = Convert.ToString(tagValue);
             }
             if (type == typeof(DateTime))
             {
-                driver.TagType = 6;
+                driver.TagType = TagTypeUnixTime;
                 driver.TagValueDateTime = Convert.ToDateTime(tagValue);
             }
 
@@ -1413,22 +1410,22 @@ namespace WinPos.Model
             // TagType and value in place.
             if (type == typeof(byte))
             {
-                driver.TagType = 0;
+                driver.TagType = TagTypeByte;
                 driver.TagValueInt = Convert.ToInt32(tagValue);
             }
             if (type == typeof(int))
             {
-                driver.TagType = 2;
+                driver.TagType = TagTypeUint32;
                 driver.TagValueInt = Convert.ToInt32(tagValue);
             }
             if (type == typeof(string))
             {
-                driver.TagType = 7;
+                driver.TagType = TagTypeString;
                 driver.TagValueStr = Convert.ToString(tagValue);
             }
             if (type == typeof(DateTime))
             {
-                driver.TagType = 6;
+                driver.TagType = TagTypeUnixTime;
                 driver.TagValueDateTime = Convert.ToDateTime(tagValue);
             }
 

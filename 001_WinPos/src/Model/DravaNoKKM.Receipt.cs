@@ -193,7 +193,7 @@ namespace WinPos.Model
 				// append to data left over from an earlier call.
 				driver.TLVDataHex = string.Empty;
 				driver.TagNumber = 2108;
-				driver.TagType = 0;
+				driver.TagType = TagTypeByte;
 				driver.TagValueInt = measureNumberValue;
 
 				driver.GetTagAsTLV();
@@ -206,7 +206,7 @@ namespace WinPos.Model
 
 				LoggerHelper($"\tКоличество товара (тег 1023): {posQuantity}");
 				driver.TagNumber = 1023;
-				driver.TagType = 4;
+				driver.TagType = TagTypeFVLN;
 				driver.TagValueFVLN = posQuantity;
 
 				driver.GetTagAsTLV();
@@ -223,7 +223,7 @@ namespace WinPos.Model
 
 					LoggerHelper($"\t\tЧислитель: {markQuantity.Numerator}");
 					driver.TagNumber = 1293;
-					driver.TagType = 3;
+					driver.TagType = TagTypeVLN;
 					driver.TagValueVLN = markQuantity.Numerator.ToString();
 
 					driver.FNAddTag();
@@ -231,7 +231,7 @@ namespace WinPos.Model
 
 					LoggerHelper($"\t\tЗнаменатель: {markQuantity.Denominator}");
 					driver.TagNumber = 1294;
-					driver.TagType = 3;
+					driver.TagType = TagTypeVLN;
 					driver.TagValueVLN = markQuantity.Denominator.ToString();
 
 					driver.FNAddTag();
@@ -267,8 +267,8 @@ namespace WinPos.Model
 			LoggerHelper($"\tTLV реквизитов ответа сервера в виде HEX строки: {driver.TLVDataHex}");
 
 			var needMarkModeOn = (driver.CheckItemLocalResult == 1);
-			var localError = (driver.CheckItemLocalError == 0);
-			return Tuple.Create(needMarkModeOn, localError);
+			var isControlled = (driver.CheckItemLocalError == 0);
+			return Tuple.Create(needMarkModeOn, isControlled);
 		}
 
 		private int ProcessCheck(Check check, bool checkINN, bool processMarking)
@@ -282,7 +282,7 @@ namespace WinPos.Model
 				LoggerHelper("Формирование чека: старт");
 				// Setting 14 in table 1 decides whether taxes are calculated by the device. It is
 				// read fresh on every receipt.
-				useCalculatedTax = Convert.ToBoolean(ReadTableDataInt(1, 14));
+				useCalculatedTax = Convert.ToBoolean(ReadTableDataInt(TableCashTypeAndMode, 14));
 
 				// An open receipt left on the device is cancelled first, so the new one can be
 				// opened.
@@ -296,23 +296,23 @@ namespace WinPos.Model
 
 				// The 1.05 handlers are the defaults. They stay in place when the reported format
 				// version matches no case below.
-				var DelegateProcessCheck = new DelegateProcessCheck(PrintCheckFFD_1_0_5);
-				var DelegateProcessCorrectionCheck = new DelegateProcessCorrectionCheck(PrintCorrectionCheckFFD_1_0_5);
+				var processCheckMethod = new DelegateProcessCheck(PrintCheckFFD_1_0_5);
+				var processCorrCheckMethod = new DelegateProcessCorrectionCheck(PrintCorrectionCheckFFD_1_0_5);
 
 				var ffdversion = GetFFDVersion();
 
 				// Version "v2" receipts need format 1.2 on the device. On any other version they
 				// fail with error -10012 before anything is printed.
 				if (ffdversion != "1.2" && check.Version == "v2")
-					throw KKMException.KKMExceptionExtension.FromCode(-10012);
+					throw KKMException.KKMExceptionExtension.FromCode((int)KkmCustomError.InvalidCheckVersion);
 
 				UseTaxVat20InsteadOfTaxVat22(check);
 
 				switch (ffdversion)
 				{
 					case "1.0.5":
-						DelegateProcessCheck = new DelegateProcessCheck(PrintCheckFFD_1_0_5);
-						DelegateProcessCorrectionCheck = new DelegateProcessCorrectionCheck(PrintCorrectionCheckFFD_1_0_5);
+						processCheckMethod = new DelegateProcessCheck(PrintCheckFFD_1_0_5);
+						processCorrCheckMethod = new DelegateProcessCorrectionCheck(PrintCorrectionCheckFFD_1_0_5);
 						break;
 					// For format 1.1 the correction handler stays on the 1.05 version, and only
 					// the two intents thrown here are refused.
@@ -322,11 +322,11 @@ namespace WinPos.Model
 							throw new NotImplementedException("Чеки коррекции ФФД 1.1 не реализованы в данном релизе");
 						}
 
-						DelegateProcessCheck = new DelegateProcessCheck(PrintCheckFFD_1_0_5);
+						processCheckMethod = new DelegateProcessCheck(PrintCheckFFD_1_0_5);
 						break;
 					case "1.2":
-						DelegateProcessCheck = new DelegateProcessCheck(PrintCheckFFD_1_2);
-						DelegateProcessCorrectionCheck = new DelegateProcessCorrectionCheck(PrintCheckFFD_1_2);
+						processCheckMethod = new DelegateProcessCheck(PrintCheckFFD_1_2);
+						processCorrCheckMethod = new DelegateProcessCorrectionCheck(PrintCheckFFD_1_2);
 						break;
 					case "1.0":
 						throw new NotImplementedException("Методы ФФД 1.0 устарели");
@@ -336,11 +336,11 @@ namespace WinPos.Model
 				// SellReturnCorrection goes through the ordinary receipt handler.
 				if (check.Intent == Intent.SellCorrection || check.Intent == Intent.BuyCorrection)
 				{
-					safeResult = DelegateProcessCorrectionCheck(check, processMarking);
+					safeResult = processCorrCheckMethod(check, processMarking);
 				}
 				else
 				{
-					safeResult = DelegateProcessCheck(check, processMarking);
+					safeResult = processCheckMethod(check, processMarking);
 				}
 			}
 			catch (KKMException ex)
@@ -351,13 +351,13 @@ namespace WinPos.Model
 
 			// The session state is refreshed even after a failure: mode 4 means closed, 3 expired
 			// and 2 opened. Any other mode keeps the previous status.
-			var ECRMode = driver.ECRMode;
+			var ecrMode = driver.ECRMode;
 
-			if (ECRMode == 4)
+			if (ecrMode == (int)ShtrihKkmMode.CLOSED_SESSION)
 				SessionStatus = KkmSessionStatus.Closed;
-			else if (ECRMode == 3)
+			else if (ecrMode == (int)ShtrihKkmMode.OPEN_SESSION_EXPIRED)
 				SessionStatus = KkmSessionStatus.Expired;
-			else if (ECRMode == 2)
+			else if (ecrMode == (int)ShtrihKkmMode.OPEN_SESSION)
 				SessionStatus = KkmSessionStatus.Opened;
 
 			InvokeSessionStatusEvent();
@@ -396,10 +396,10 @@ namespace WinPos.Model
 
 				// Names longer than 128 characters are cut to 128, while the log still shows the
 				// full name.
-				if (name.Length > 128)
+				if (name.Length > KkmConstants.ProductNameLengthFfd105)
 				{
-					LoggerHelper($"Ограничиваем длину наименования позиции по требованиям ФФД до {128} символов");
-					name = name.Substring(0, 128);
+					LoggerHelper($"Ограничиваем длину наименования позиции по требованиям ФФД до {KkmConstants.ProductNameLengthFfd105} символов");
+					name = name.Substring(0, KkmConstants.ProductNameLengthFfd105);
 				}
 
 				driver.StringForPrinting = name;
@@ -458,7 +458,7 @@ namespace WinPos.Model
 					LoggerHelper($"Единица измерения предмета расчета: {position.MeasurementUnit.GetPrintValue()}");
 
 					driver.TagNumber = 1197;
-					driver.TagType = 7;
+					driver.TagType = TagTypeString;
 					driver.TagValueStr = position.MeasurementUnit.GetPrintValue();
 
 					driver.FNSendTagOperation();
@@ -470,7 +470,7 @@ namespace WinPos.Model
 					LoggerHelper($"Признак агента по предмету расчета");
 
 					driver.TagNumber = 1222;
-					driver.TagType = 0;
+					driver.TagType = TagTypeByte;
 					driver.TagValueInt = (int)position.AgentInfo.Type;
 					LoggerHelper($"\tПризнак агента по предмету расчета: {position.AgentInfo.Type.ToDescription()}");
 
@@ -487,7 +487,7 @@ namespace WinPos.Model
 					{
 						LoggerHelper($"ИНН поставщика");
 						driver.TagNumber = 1226;
-						driver.TagType = 7;
+						driver.TagType = TagTypeString;
 						driver.TagValueStr = position.SupplierInfo.INN;
 						LoggerHelper($"\tИНН поставщика: {position.SupplierInfo.INN}");
 						driver.FNSendTagOperation();
@@ -500,7 +500,7 @@ namespace WinPos.Model
 				if (!string.IsNullOrWhiteSpace(position.CountryOfOrigin))
 				{
 					driver.TagNumber = 1230;
-					driver.TagType = 7;
+					driver.TagType = TagTypeString;
 					driver.TagValueStr = position.CountryOfOrigin;
 					driver.FNSendTagOperation();
 					ProcessError();
@@ -510,7 +510,7 @@ namespace WinPos.Model
 				if (!string.IsNullOrWhiteSpace(position.CustomsDeclaration))
 				{
 					driver.TagNumber = 1231;
-					driver.TagType = 7;
+					driver.TagType = TagTypeString;
 					driver.TagValueStr = position.CustomsDeclaration;
 					driver.FNSendTagOperation();
 					ProcessError();
@@ -543,7 +543,7 @@ namespace WinPos.Model
 					var str = encoding.GetString(data);
 
 					driver.TagNumber = 1229;
-					driver.TagType = 3;
+					driver.TagType = TagTypeVLN;
 					driver.TagValueBin = str;
 					driver.TagValueLength = 6;
 
@@ -657,12 +657,12 @@ namespace WinPos.Model
 				// intent keeps whatever sign the driver already holds.
 				if (check.Intent == Intent.SellCorrection)
 				{
-					driver.CalculationSign = 1;
+					driver.CalculationSign = (int)CorrectionCalculationSign.Receipt;
 				}
 
 				if (check.Intent == Intent.BuyCorrection)
 				{
-					driver.CalculationSign = 3;
+					driver.CalculationSign = (int)CorrectionCalculationSign.Expense;
 				}
 
 				LoggerHelper($"\t {((CorrectionCalculationSign)check.Intent).ToDescription()}");

@@ -278,7 +278,7 @@ namespace WinPos.Model
                 return;
             }
 
-            if (check.AdditionalCheckProps.Length > 16)
+            if (check.AdditionalCheckProps.Length > KkmConstants.LengthString16)
             {
                 throw new Exception("Некорректное значения длины для тега (1192), превышает максимальную длину (16)");
             }
@@ -299,12 +299,12 @@ namespace WinPos.Model
                 return;
             }
 
-            if (string.IsNullOrWhiteSpace(check.AdditionalUserProps.Name) || check.AdditionalUserProps.Name.Length > 64)
+            if (string.IsNullOrWhiteSpace(check.AdditionalUserProps.Name) || check.AdditionalUserProps.Name.Length > KkmConstants.LengthString64)
             {
                 throw new Exception("Неверная длина данных тега 1085");
             }
 
-            if (string.IsNullOrWhiteSpace(check.AdditionalUserProps.Value) || check.AdditionalUserProps.Value.Length > 256)
+            if (string.IsNullOrWhiteSpace(check.AdditionalUserProps.Value) || check.AdditionalUserProps.Value.Length > KkmConstants.LengthString256)
             {
                 throw new Exception("Неверная длина данных тега 1086");
             }
@@ -319,15 +319,15 @@ namespace WinPos.Model
 
             LoggerHelper("\tНаименование дополнительного реквизита пользователя: " + check.AdditionalUserProps.Name);
             driver.TagNumber = 1085;
-            // Tag type 7 is used for both string fields. It must match TagValueStr.
-            driver.TagType = 7;
+            // TagTypeString is used for both string fields. It must match TagValueStr.
+            driver.TagType = TagTypeString;
             driver.TagValueStr = check.AdditionalUserProps.Name;
             driver.FNAddTag();
             ProcessError();
 
             LoggerHelper("\tЗначение дополнительного реквизита пользователя: " + check.AdditionalUserProps.Value);
             driver.TagNumber = 1086;
-            driver.TagType = 7;
+            driver.TagType = TagTypeString;
             driver.TagValueStr = check.AdditionalUserProps.Value;
             driver.FNAddTag();
             ProcessError();
@@ -348,7 +348,7 @@ namespace WinPos.Model
 
             // Tag 1191 is limited to 64 characters. It is written as a per-position operation tag,
             // not a receipt tag.
-            if (position.UserData.Length > 64)
+            if (position.UserData.Length > KkmConstants.LengthString64)
             {
                 throw new Exception("Неверная длина данных тега 1191 (Дополнительный реквизит предмета расчета)");
             }
@@ -450,7 +450,7 @@ namespace WinPos.Model
 
                 LoggerHelper($"\tСумма оплаты безналичными: {cashlessPayment.Sum}р.");
                 driver.TagNumber = 1082;
-                driver.TagType = 3;
+                driver.TagType = TagTypeVLN;
                 driver.TagValueLength = 6;
                 // The sum is sent in whole kopecks as a 6-byte VLN, so 12.34 becomes "1234"; a
                 // part of a kopeck is rounded off.

@@ -78,7 +78,7 @@ namespace WinPos.Model
 					// sold.
 					if (!checkingStatusIsValid && RaiseErrorOnInvalidMarking)
 					{
-						throw KKMExceptionExtension.FromCode(-10019);
+						throw KKMExceptionExtension.FromCode((int)KkmCustomError.MarkingIsNotVald);
 					}
 					// Подтверждаем реализацию с кодом маркировки
 					LoggerHelper("Подтверждение реализации товара с указанным КМ");
@@ -122,10 +122,10 @@ namespace WinPos.Model
 				SetCheckTypeOperation(check);
 				string positionName = position.Name;
 				// Names longer than 128 characters are cut to the first 128.
-				if (positionName.Length > 128)
+				if (positionName.Length > KkmConstants.ProductNameLengthFfd105)
 				{
 					LoggerHelper("Ограничиваем длину наименования позиции по требованиям ФФД 1.05 до 128 символов");
-					positionName = positionName.Substring(0, 128);
+					positionName = positionName.Substring(0, KkmConstants.ProductNameLengthFfd105);
 				}
 				driver.StringForPrinting = positionName;
 				driver.CarryStrings = true;
@@ -279,13 +279,13 @@ namespace WinPos.Model
 				if (position.ExciseAmount != 0)
 				{
 					LoggerHelper($"	Сумма акциза, включенная в стоимость предмета расчета: {position.ExciseAmount}");
-					System.Text.Encoding e = Encoding.GetEncoding(1251);
+					System.Text.Encoding encoding = Encoding.GetEncoding(1251);
 					// The excise amount goes out as kopecks in a 4-byte little-endian int: 12.34
 					// becomes 1234, bytes D2 04 00 00. The cast truncates, so 12.345 also gives
 					// 1234.
-					var c = new LittleEndianBitConverter();
+					var bitConverter = new LittleEndianBitConverter();
 					var buf = new List<byte[]> {
-						c.GetBytes((int)(position.ExciseAmount * 100))
+						bitConverter.GetBytes((int)(position.ExciseAmount * 100))
 					};
 					// The tag value is declared as 6 bytes, so the int fills the first four and
 					// the last two stay zero. With a single chunk the offset is never used again.
@@ -299,10 +299,10 @@ namespace WinPos.Model
 					// TagValueBin takes a string, so the raw bytes are carried through code page
 					// 1251, which maps every byte value to a character and lets the bytes pass
 					// unchanged.
-					var str = e.GetString(bytes);
+					var str = encoding.GetString(bytes);
 
 					driver.TagNumber = 1229;
-					driver.TagType = 3;
+					driver.TagType = TagTypeVLN;
 					driver.TagValueBin = str;
 					driver.TagValueLength = 6;
 					driver.FNSendTagOperation();
@@ -413,7 +413,7 @@ namespace WinPos.Model
 			string tAPPSerialNumber = ReadTableData(TableFiscalStorage, 10);
 			string fLASHSerialNumber = ReadTableData(TableFiscalStorage, 12).Trim();
 			string s4 = ReadTableData(TableFiscalStorage, 13);
-			string s5 = ReadTableData(TableFiscalStorage, 15);
+			string senderEmail = ReadTableData(TableFiscalStorage, 15);
 			string taxVariantCombined = ReadTableData(TableFiscalStorage, 5);
 			string taxVariant = ParseTaxVariant(taxVariantCombined);
 			driver.Password = SysadminPassword;
@@ -426,7 +426,7 @@ namespace WinPos.Model
 			driver.FNGetStatus();
 			ProcessError();
 			// Fiscal mode is true only when the storage life state equals 3.
-			bool fiscalMode = driver.FNLifeState == 3;
+			bool fiscalMode = driver.FNLifeState == FNStateFiscalMode;
 			//Получим параметры предупреждений о скором истечении. От ФФДа зависит, при ошибке оставляем пустым.
 			string s6 = string.Empty;
 			// This table field depends on the format version. A KKMException leaves the value
@@ -440,21 +440,21 @@ namespace WinPos.Model
 			}
 
 			//Получим параметры агента. От ФФДа зависит, при ошибке оставляем пустым.
-			string s7 = string.Empty;
+			string agentModes = string.Empty;
 			try
 			{
 				// The agent field reuses taxVariantCombined, which has already been parsed above,
 				// so overwriting it here is harmless.
 				taxVariantCombined = ReadTableData(TableFiscalStorage, 16);
 				ProcessError();
-				s7 = ParseAgent(taxVariantCombined);
+				agentModes = ParseAgent(taxVariantCombined);
 			}
 			catch (KKMException)
 			{
 			}
 			// FFDVersion is filled from field 14 of the storage table, while KKMVersion and
 			// KKTVersion both hold the value from GetFFDVersion.
-			var result = new { KKTRegistrationNumber = kKTRegistrationNumber, SerialNumber = serialNumber, EcrSoftVersion = ecrSoftVersion, FiscalMode = fiscalMode, IsStorageMode = isStorageMode, KKMVersion = kKMVersion, KKTVersion = fFDVer, KKMSerialNumber = kKMSerialNumber, DocumentNumber = documentNumber, CurrentTime = date, OrganizationName = organizationName, KKTINN = kKTINN, OrganizationAddress = organizationAddress, FFDVersion = tLSSerialNumber, TaxVariant = taxVariant, IsSessionOpened = isSessionOpened, CheckPaperPresent = checkPaperPresent, CoverStatus = coverStatus, IsOfflineMode = isOfflineMode, IIsInternetMode = iIsInternetMode, IsServiceMode = iIsServiceMode, AgentModes = s7, IsPrinterError = isPrinterError, BarcodeTruncated = barcodeTruncated, ReportPrintingCompleted = reportPrintingCompleted, WarningDifferences = isWarningDifferences, S6 = s6, TAPPSerialNumber = tAPPSerialNumber, FLASHSerialNumber = fLASHSerialNumber, BlockOverflowActivatorClosed = isBlockOverflowActivatorClosed, IsServiceDocumentMode = isServiceDocumentMode, ItsWarningMarkingCode = itsWarningMarkingCode, IsWarningNotSent = isWarningNotSent, IsWarningSenderEmailIsNecessary = isWarningSenderEmailIsNecessary, IsWarningPaymentsOutrunCalculations = isWarningPaymentsOutrunCalculations, S4 = s4, S5 = s5 };
+			var result = new { KKTRegistrationNumber = kKTRegistrationNumber, SerialNumber = serialNumber, EcrSoftVersion = ecrSoftVersion, FiscalMode = fiscalMode, IsStorageMode = isStorageMode, KKMVersion = kKMVersion, KKTVersion = fFDVer, KKMSerialNumber = kKMSerialNumber, DocumentNumber = documentNumber, CurrentTime = date, OrganizationName = organizationName, KKTINN = kKTINN, OrganizationAddress = organizationAddress, FFDVersion = tLSSerialNumber, TaxVariant = taxVariant, IsSessionOpened = isSessionOpened, CheckPaperPresent = checkPaperPresent, CoverStatus = coverStatus, IsOfflineMode = isOfflineMode, IIsInternetMode = iIsInternetMode, IsServiceMode = iIsServiceMode, AgentModes = agentModes, IsPrinterError = isPrinterError, BarcodeTruncated = barcodeTruncated, ReportPrintingCompleted = reportPrintingCompleted, WarningDifferences = isWarningDifferences, S6 = s6, TAPPSerialNumber = tAPPSerialNumber, FLASHSerialNumber = fLASHSerialNumber, BlockOverflowActivatorClosed = isBlockOverflowActivatorClosed, IsServiceDocumentMode = isServiceDocumentMode, ItsWarningMarkingCode = itsWarningMarkingCode, IsWarningNotSent = isWarningNotSent, IsWarningSenderEmailIsNecessary = isWarningSenderEmailIsNecessary, IsWarningPaymentsOutrunCalculations = isWarningPaymentsOutrunCalculations, S4 = s4, S5 = senderEmail };
 			LoggerHelper("RPC: Получить параметры ККТ: СТОП");
 			return result;
 		}

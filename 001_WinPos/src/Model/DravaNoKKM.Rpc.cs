@@ -249,12 +249,12 @@ namespace WinPos.Model
 
             driver.GetECRStatus();
             ProcessError();
-            var printerState = driver.ECRAdvancedMode;
-            var printerMode = driver.ECRMode;
+            var ecrAdvancedMode = driver.ECRAdvancedMode;
+            var ecrMode = driver.ECRMode;
 
             // Advanced mode 1 means the cover is open or the paper has run out; the operator is
             // marked as needed and the document is not finished.
-            if (printerState == 1)
+            if (ecrAdvancedMode == (int)Enum.ShtrihKkmAdvancedMode.NO_PAPER_PASSIVE)
             {
                 LoggerHelper("Открыта крышка или закончилась бумага", true);
                 WaitingForOperator = true;
@@ -264,7 +264,7 @@ namespace WinPos.Model
             }
 
             // The paper is fed 4 lines only when the register is not in mode 8, 10, 11, 12 or 14.
-            if (printerMode != 8 && printerMode != 10 && printerMode != 11 && printerMode != 12 && printerMode != 14)
+            if (ecrMode != (int)Enum.ShtrihKkmMode.HAVE_OPEN_DOCUMENT && ecrMode != 10 && ecrMode != 11 && ecrMode != 12 && ecrMode != 14)
             {
                 driver.StringQuantity = 4;
                 driver.FeedDocument();
@@ -330,7 +330,7 @@ namespace WinPos.Model
         {
             var sessionNumber = 0;
             var checkNumber = 0;
-            dynamic jDynamicResult = null;
+            dynamic sessionState = null;
             CheckCurrentStateAndCancelCheck();
          
             driver.Password = SysadminPassword;
@@ -341,14 +341,14 @@ namespace WinPos.Model
             // 4 gives 1; any other mode throws -32000.
             switch (driver.ECRMode)
             {
-                case 2: // opened
-                    jDynamicResult = 2;
+                case (int)Enum.ShtrihKkmMode.OPEN_SESSION: // opened
+                    sessionState = (int)Enum.RpcShiftStateEnum.OPEN_SESSION;
                     break;
-                case 3: // closed
-                    jDynamicResult = 3;
+                case (int)Enum.ShtrihKkmMode.OPEN_SESSION_EXPIRED: // expired
+                    sessionState = (int)Enum.RpcShiftStateEnum.SESSION_EXPIRED;
                     break;
-                case 4: // fiscalmode
-                    jDynamicResult = 1;
+                case (int)Enum.ShtrihKkmMode.CLOSED_SESSION: // closed
+                    sessionState = (int)Enum.RpcShiftStateEnum.CLOSED_SESSION;
                     break;
                 default:
                     throw new JsonRpcException(-32000, "Не поддерживаемый режим ККТ", null);
@@ -368,7 +368,7 @@ namespace WinPos.Model
             dynamic commandResult = new ExpandoObject();
             commandResult.CheckNumber = checkNumber;
             commandResult.SessionNumber = sessionNumber;
-            commandResult.SessionState = jDynamicResult;
+            commandResult.SessionState = sessionState;
 
             dynamic statusParameters = new ExpandoObject();
             statusParameters.BacklogDocumentCounter = backlogDocumentCounter;

@@ -732,12 +732,12 @@ namespace WinPos.Model
                     {
                         driver.ReadSerialNumber();
                         ProcessError();
-                        var ddd = driver.SerialNumber;
+                        var serialNumber = driver.SerialNumber;
 
                         // Only the first connected device whose serial number matches is kept.
                         // When SerialNumber is not known yet, the first connected device is taken.
                         // If no device qualifies, jsonObj stays empty.
-                        if (string.IsNullOrWhiteSpace(SerialNumber) || SerialNumber == ddd)
+                        if (string.IsNullOrWhiteSpace(SerialNumber) || SerialNumber == serialNumber)
                         {
                             jsonObj = Newtonsoft.Json.JsonConvert.SerializeObject(ld);
                             break;
@@ -1716,27 +1716,27 @@ namespace WinPos.Model
             LoggerHelper("Устанавливаем настройки ККМ");
             // A fresh logical device number is requested, and the stored parameters are written to
             // it and made active. SetParamLD must come before SetActiveLD.
-            ShtrihLogicDevice command = Newtonsoft.Json.JsonConvert.DeserializeObject<ShtrihLogicDevice>(logicDeviceSettings);
+            ShtrihLogicDevice logicDevice = Newtonsoft.Json.JsonConvert.DeserializeObject<ShtrihLogicDevice>(logicDeviceSettings);
 
             // Поиск свободного индекса
             driver.GetFreeLDNumber();
 
-            driver.LDConnectionType = command.ConnectionType;
-            driver.LDProtocolType = command.ProtocolType;
-            driver.ModelIndex = command.ModelIndex;
-            driver.LDTimeout = command.LDTimeout;
-            driver.LDComNumber = command.ComNumber;
-            driver.LDBaudrate = command.BaudRate;
-            driver.LDTCPPort = command.TCPPort;
-            driver.LDIPAddress = command.IPAddress;
-            driver.LDUseIPAddress = command.UseIPAddress;
-            driver.LDEscapeIP = command.EscapeIP;
-            driver.LDEscapePort = command.EscapePort;
-            driver.LDEscapeTimeout = command.EscapeTimeout;
-            driver.LDComputerName = command.ComputerName;
-            driver.LDSysAdminPassword = command.SysAdminPassword;
-            driver.LogOn = command.LogOn;
-            driver.ComLogFile = command.LogPath;
+            driver.LDConnectionType = logicDevice.ConnectionType;
+            driver.LDProtocolType = logicDevice.ProtocolType;
+            driver.ModelIndex = logicDevice.ModelIndex;
+            driver.LDTimeout = logicDevice.LDTimeout;
+            driver.LDComNumber = logicDevice.ComNumber;
+            driver.LDBaudrate = logicDevice.BaudRate;
+            driver.LDTCPPort = logicDevice.TCPPort;
+            driver.LDIPAddress = logicDevice.IPAddress;
+            driver.LDUseIPAddress = logicDevice.UseIPAddress;
+            driver.LDEscapeIP = logicDevice.EscapeIP;
+            driver.LDEscapePort = logicDevice.EscapePort;
+            driver.LDEscapeTimeout = logicDevice.EscapeTimeout;
+            driver.LDComputerName = logicDevice.ComputerName;
+            driver.LDSysAdminPassword = logicDevice.SysAdminPassword;
+            driver.LogOn = logicDevice.LogOn;
+            driver.ComLogFile = logicDevice.LogPath;
 
             driver.SetParamLD();
 

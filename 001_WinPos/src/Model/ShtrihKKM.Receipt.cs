@@ -266,9 +266,9 @@ namespace WinPos.Model
 			{
 				// Every piece after the first starts past the matched symbol, so the symbol text
 				// itself is dropped from the result.
-				int v = specialSymbolIndexes[i] + (i > 0 ? specialSymbol.Length : 0);
-				int length = specialSymbolIndexes[i + 1] - v;
-				substrings.Add(codeString.Substring(v, length));
+				int start = specialSymbolIndexes[i] + (i > 0 ? specialSymbol.Length : 0);
+				int length = specialSymbolIndexes[i + 1] - start;
+				substrings.Add(codeString.Substring(start, length));
 			}
 
 			StringBuilder result = new StringBuilder();
@@ -304,7 +304,7 @@ namespace WinPos.Model
 
 			// A control char such as char 29 in front of the anchor means a separator is already
 			// there, so none is added.
-			if (position > 0 && !Char.IsControl(Convert.ToChar(codeString[position - 1])))
+			if (position > 0 && !Char.IsControl(codeString[position - 1]))
 			{
 				codeString = codeString.Insert(position, "<0x1d>");
 			}
@@ -319,9 +319,9 @@ namespace WinPos.Model
 		/// </summary>
 		private Tuple<bool, bool> BeginCheckingMarkingCode(PlaningMarkingStatus planingMarkingStatus, decimal posQuantity, Measure measure, MarkCode markCode, MarkQuantity markQuantity, bool notSentToServer = false)
 		{
-			string value = string.Empty;
-			string getMarkingCode = BitConverter.ToString(markCode.GetMarkingCode()).Replace("-", " ");
-			LoggerHelper("	КМ (тег 2000): " + getMarkingCode);
+			string tlvValues = string.Empty;
+			string markingCodeHex = BitConverter.ToString(markCode.GetMarkingCode()).Replace("-", " ");
+			LoggerHelper("	КМ (тег 2000): " + markingCodeHex);
 			LoggerHelper($"	Планируемый статус КМ (тег 2003): {(int)planingMarkingStatus}");
 			LoggerHelper($"	Режим обработки кода товара (тег 2102): {0}");
 			LoggerHelper($"	Не отправлять запрос на сервер: {notSentToServer} - Не поддерживается в данной версии драйвера");
@@ -339,7 +339,7 @@ namespace WinPos.Model
 					LoggerHelper("	Мера количества предмета расчета (тег 2108): " + numberValue);
 
 					// Clears the hex buffer so the first GetTagAsTLV result does not carry data
-					// from a previous call. Each later tag is appended to value.
+					// from a previous call. Each later tag is appended to tlvValues.
 					driver.TLVDataHex = string.Empty;
 
 					driver.TagNumber = 2108;
@@ -349,8 +349,8 @@ namespace WinPos.Model
 					driver.GetTagAsTLV();
 					ProcessError();
 
-					value = driver.TLVDataHex;
-					LoggerHelper("	Get_TLVDataHex: " + value);
+					tlvValues = driver.TLVDataHex;
+					LoggerHelper("	Get_TLVDataHex: " + tlvValues);
 
 					LoggerHelper($"	Количество товара (тег 1023): {posQuantity}");
 
@@ -359,8 +359,8 @@ namespace WinPos.Model
 					driver.TagValueFVLN = posQuantity;
 					driver.GetTagAsTLV();
 					ProcessError();
-					value += driver.TLVDataHex;
-					LoggerHelper("	Get_TLVDataHex: " + value);
+					tlvValues += driver.TLVDataHex;
+					LoggerHelper("	Get_TLVDataHex: " + tlvValues);
 
 					if (markQuantity != null)
 					{
@@ -387,15 +387,15 @@ namespace WinPos.Model
 						driver.TagNumber = 1291;
 						driver.GetTagAsTLV();
 						ProcessError();
-						value += driver.TLVDataHex;
-						LoggerHelper("	Get_TLVDataHex: " + value);
+						tlvValues += driver.TLVDataHex;
+						LoggerHelper("	Get_TLVDataHex: " + tlvValues);
 					}
 
 					break;
 			}
 			driver.ItemStatus = (int)planingMarkingStatus;
-			driver.TLVDataHex = value;
-			driver.BarcodeHex = getMarkingCode;
+			driver.TLVDataHex = tlvValues;
+			driver.BarcodeHex = markingCodeHex;
 			driver.CheckItemMode = 0;
 
 			driver.FNCheckItemBarcode();
@@ -455,8 +455,8 @@ namespace WinPos.Model
 			}
 
 			LoggerHelper("Текущая часовая зона");
-			int readTableDataInt = this.ReadTableDataInt(tableNumber, fieldNumber);
-			LoggerHelper($"	Часовая зона: {readTableDataInt}");
+			int currentTimeZone = this.ReadTableDataInt(tableNumber, fieldNumber);
+			LoggerHelper($"	Часовая зона: {currentTimeZone}");
 
 			if (check.TimeZone > 0)
 			{
@@ -479,7 +479,7 @@ namespace WinPos.Model
 				LoggerHelper("Формирование чека: старт", false);
 				// Table 1 field 14 decides whether the receipt is closed with FNCloseCheckEx4 or
 				// FNCloseCheckEx.
-				useCalculatedTax = Convert.ToBoolean(ReadTableDataInt(1, 14));
+				useCalculatedTax = Convert.ToBoolean(ReadTableDataInt(TableCashTypeAndMode, 14));
 				CheckCurrentStateAndCancelCheck();
 				CheckCashChange();
 				if (checkINN)
@@ -490,17 +490,17 @@ namespace WinPos.Model
 				DelegateProcessCheck processCheckMethod = PrintCheckFFD_1_0_5;
 				DelegateProcessCorrectionCheck processCorrCheckMethod = PrintCorrectionCheckFFD_1_0_5;
 
-				var fffdVersion = GetFFDVersion();
+				var ffdversion = GetFFDVersion();
 
 				// A "v2" check requires fiscal data format 1.2, so the error is raised before any
 				// printing starts.
-				if (fffdVersion != "1.2" && check.Version == "v2")
+				if (ffdversion != "1.2" && check.Version == "v2")
 				{
-					throw WinPos.Helpers.KKMException.KKMExceptionExtension.FromCode(-10012);
+					throw WinPos.Helpers.KKMException.KKMExceptionExtension.FromCode((int)KkmCustomError.InvalidCheckVersion);
 				}
 
 				UseTaxVat20InsteadOfTaxVat22(check);
-				switch (fffdVersion)
+				switch (ffdversion)
 				{
 					case "1.0.5":
 						processCheckMethod = PrintCheckFFD_1_0_5;
@@ -541,15 +541,15 @@ namespace WinPos.Model
 			// The session state is refreshed from ECRMode even after an error, so the UI shows
 			// whether the shift is open, expired or closed.
 			var ecrMode = driver.ECRMode;
-			if (ecrMode == 4)
+			if (ecrMode == (int)ShtrihKkmMode.CLOSED_SESSION)
 			{
 				this.SessionStatus = KkmSessionStatus.Closed;
 			}
-			else if (ecrMode == 3)
+			else if (ecrMode == (int)ShtrihKkmMode.OPEN_SESSION_EXPIRED)
 			{
 				this.SessionStatus = KkmSessionStatus.Expired;
 			}
-			else if (ecrMode == 2)
+			else if (ecrMode == (int)ShtrihKkmMode.OPEN_SESSION)
 			{
 				this.SessionStatus = KkmSessionStatus.Opened;
 			}
@@ -589,10 +589,10 @@ namespace WinPos.Model
 				string posText = item.Name;
 				// The item name is cut to 128 characters. Only the printed text is truncated, and
 				// the full name is still logged.
-				if (posText.Length > 128)
+				if (posText.Length > KkmConstants.ProductNameLengthFfd105)
 				{
-					LoggerHelper($"Ограничиваем длину наименования позиции по требованиям ФФД до {128} символов");
-					posText = posText.Substring(0, 128);
+					LoggerHelper($"Ограничиваем длину наименования позиции по требованиям ФФД до {KkmConstants.ProductNameLengthFfd105} символов");
+					posText = posText.Substring(0, KkmConstants.ProductNameLengthFfd105);
 				}
 				driver.StringForPrinting = posText;
 				driver.CarryStrings = true;
@@ -825,11 +825,11 @@ namespace WinPos.Model
 				LoggerHelper("Признак расчета");
 				if (check.Intent == Intent.SellCorrection)
 				{
-					driver.CalculationSign = 1;
+					driver.CalculationSign = (int)CorrectionCalculationSign.Receipt;
 				}
 				if (check.Intent == Intent.BuyCorrection)
 				{
-					driver.CalculationSign = 3;
+					driver.CalculationSign = (int)CorrectionCalculationSign.Expense;
 				}
 
 				LoggerHelper("	 " + ((CorrectionCalculationSign)check.Intent).ToDescription());

@@ -278,7 +278,7 @@ namespace WinPos.Model
                 return;
             }
 
-            if (check.AdditionalCheckProps.Length > 16)
+            if (check.AdditionalCheckProps.Length > KkmConstants.LengthString16)
             {
                 throw new Exception("Некорректное значения длины для тега (1192), превышает максимальную длину (16)");
             }
@@ -299,12 +299,12 @@ namespace WinPos.Model
                 return;
             }
 
-            if (string.IsNullOrWhiteSpace(check.AdditionalUserProps.Name) || check.AdditionalUserProps.Name.Length > 64)
+            if (string.IsNullOrWhiteSpace(check.AdditionalUserProps.Name) || check.AdditionalUserProps.Name.Length > KkmConstants.LengthString64)
             {
                 throw new Exception("Неверная длина данных тега 1085");
             }
 
-            if (string.IsNullOrWhiteSpace(check.AdditionalUserProps.Value) || check.AdditionalUserProps.Value.Length > 256)
+            if (string.IsNullOrWhiteSpace(check.AdditionalUserProps.Value) || check.AdditionalUserProps.Value.Length > KkmConstants.LengthString256)
             {
                 throw new Exception("Неверная длина данных тега 1086");
             }
@@ -348,7 +348,7 @@ namespace WinPos.Model
 
             // Tag 1191 is limited to 64 characters. It is written as a per-position operation tag,
             // not a receipt tag.
-            if (position.UserData.Length > 64)
+            if (position.UserData.Length > KkmConstants.LengthString64)
             {
                 throw new Exception("Неверная длина данных тега 1191 (Дополнительный реквизит предмета расчета)");
             }

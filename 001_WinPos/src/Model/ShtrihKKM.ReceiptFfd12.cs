@@ -27,7 +27,7 @@ namespace WinPos.Model
             ProcessError();
             // Mode 8 means a document is still open; it is cancelled before the full status read
             // so the reported state is not left mid-receipt.
-            if (driver.ECRMode == 8)
+            if (driver.ECRMode == (int)ShtrihKkmMode.HAVE_OPEN_DOCUMENT)
             {
                 driver.SysAdminCancelCheck();
                 ProcessError();
@@ -37,9 +37,9 @@ namespace WinPos.Model
             // Only modes 2, 3 and 4 are mapped, with 4 reported as 1; any other mode stops the
             // call with a JSON-RPC error.
             var mode = driver.ECRMode switch {
-                2 => 2,
-                3 => 3,
-                4 => 1,
+                (int)ShtrihKkmMode.OPEN_SESSION => (int)RpcShiftStateEnum.OPEN_SESSION,
+                (int)ShtrihKkmMode.OPEN_SESSION_EXPIRED => (int)RpcShiftStateEnum.SESSION_EXPIRED,
+                (int)ShtrihKkmMode.CLOSED_SESSION => (int)RpcShiftStateEnum.CLOSED_SESSION,
                 _ => throw new JsonRpcException(-32000, "Не поддерживаемый режим ККТ", null),
             };
             checkNumber = driver.OpenDocumentNumber;
@@ -114,10 +114,8 @@ namespace WinPos.Model
             var fiscalDateTime = driver.Date.ToString("yyyy-MM-dd") + "T" + driver.Time.ToString("HH:mm:ss");
             var fiscalDocumentNumber = driver.DocumentNumber.ToString();
             
-            // The first two flags are passed in swapped order and then swapped back in the result,
-            // so WORKMODE1 receives the value written to the second parameter.
             GetWorkModeInfo(driver.WorkMode,
-                ref isWorkingMode2, ref isWorkingMode1, ref isWorkingMode3,
+                ref isWorkingMode1, ref isWorkingMode2, ref isWorkingMode3,
                 ref isWorkingMode4, ref isWorkingMode5, ref isWorkingMode6,
                 ref isWorkingModeEx9, ref isWorkingModeEx10);
 
@@ -127,9 +125,6 @@ namespace WinPos.Model
                 ref isWorkingModeEx7, ref isWorkingModeEx8);
 
             var ffdVersion = GetFFDVersion();
-            var ffdVERSIONKKT = ffdVersion;
-            var FISCALNUMBER = OrganizationName;
-            var ADDRESS = OrganizationAddress;
 
             var s_1117 = ReadTableData(TableFiscalStorage, 14);
             var s_1018 = ReadTableData(TableFiscalStorage, 10);
@@ -151,7 +146,7 @@ namespace WinPos.Model
             driver.FNGetStatus();
             ProcessError();
             // Life state 3 is taken as the fiscal storage being in fiscal mode.
-            var isInFiscalMemory = driver.FNLifeState == 3;
+            var isInFiscalMemory = driver.FNLifeState == FNStateFiscalMode;
 
             // The payment address is optional; a read failure leaves it empty instead of failing
             // the whole request.
@@ -176,7 +171,7 @@ namespace WinPos.Model
             catch (KKMException)
             { }
 
-            var result = new { REGNUMBER = regNumber, FACTORYNUMBER = factorySerialNumber, FIRMWARE = firmware, ISINFISCALMEMORY = isInFiscalMemory, ISPRINTER = false, VERSIONKKT = ffdVERSIONKKT, FFDVERSIONKKT = ffdVersion, FNSERIALNUMBER = serialNumber, FISCALDOCUMENTDATE = fiscalDateTime, FISCALDOCUMENTNUMBER = fiscalDocumentNumber, FISCALNUMBER = FISCALNUMBER, UTN = utn, ADDRESS = ADDRESS, OFDNAME = s_1117, TAXTYPE = taxVariant, WORKMODE2 = isWorkingMode1, WORKMODE1 = isWorkingMode2, WORKMODE4 = isWorkingMode4, WORKMODEEX1 = isWorkingModeEx1, WORKMODEEX2 = isWorkingModeEx2, WORKMODEEX3 = isWorkingModeEx3, AGENTINFO = s_1057, WORKMODE5 = isWorkingMode5, WORKMODE6 = isWorkingMode6, WORKMODEEX4 = isWorkingModeEx4, WORKMODE3 = isWorkingMode3, PAYMENTADDRESS = s_1060, DFN = s_1018, DFNACTIVATIONDATE = s_1019, WORKMODEEX5 = isWorkingModeEx5, WORKMODEEX6 = isWorkingModeEx6, WORKMODEEX7 = isWorkingModeEx7, WORKMODEEX8 = isWorkingModeEx8, WORKMODEEX9 = isWorkingModeEx9, WORKMODEEX10 = isWorkingModeEx10, OFDINN = s_1061, SITE = s_1073 };
+            var result = new { REGNUMBER = regNumber, FACTORYNUMBER = factorySerialNumber, FIRMWARE = firmware, ISINFISCALMEMORY = isInFiscalMemory, ISPRINTER = false, VERSIONKKT = ffdVersion, FFDVERSIONKKT = ffdVersion, FNSERIALNUMBER = serialNumber, FISCALDOCUMENTDATE = fiscalDateTime, FISCALDOCUMENTNUMBER = fiscalDocumentNumber, FISCALNUMBER = OrganizationName, UTN = utn, ADDRESS = OrganizationAddress, OFDNAME = s_1117, TAXTYPE = taxVariant, WORKMODE2 = isWorkingMode2, WORKMODE1 = isWorkingMode1, WORKMODE4 = isWorkingMode4, WORKMODEEX1 = isWorkingModeEx1, WORKMODEEX2 = isWorkingModeEx2, WORKMODEEX3 = isWorkingModeEx3, AGENTINFO = s_1057, WORKMODE5 = isWorkingMode5, WORKMODE6 = isWorkingMode6, WORKMODEEX4 = isWorkingModeEx4, WORKMODE3 = isWorkingMode3, PAYMENTADDRESS = s_1060, DFN = s_1018, DFNACTIVATIONDATE = s_1019, WORKMODEEX5 = isWorkingModeEx5, WORKMODEEX6 = isWorkingModeEx6, WORKMODEEX7 = isWorkingModeEx7, WORKMODEEX8 = isWorkingModeEx8, WORKMODEEX9 = isWorkingModeEx9, WORKMODEEX10 = isWorkingModeEx10, OFDINN = s_1061, SITE = s_1073 };
             driver.Password = 1;
 
             return result;
@@ -226,7 +221,7 @@ namespace WinPos.Model
                     // code is still accepted and the sale goes on.
                     if (!isValid && RaiseErrorOnInvalidMarking)
                     {
-                        throw KKMException.KKMExceptionExtension.FromCode(-10019);
+                        throw KKMException.KKMExceptionExtension.FromCode((int)KkmCustomError.MarkingIsNotVald);
                     }
 
                     LoggerHelper("Подтверждение реализации товара с указанным КМ");
@@ -271,10 +266,10 @@ namespace WinPos.Model
 
                 var name = checkPosition.Name;
                 // Names over 128 characters are cut to the first 128.
-                if (name.Length > 128)
+                if (name.Length > KkmConstants.ProductNameLengthFfd105)
                 {
                     LoggerHelper("Ограничиваем длину наименования позиции по требованиям ФФД 1.05 до 128 символов");
-                    name = name.Substring(0, 128);
+                    name = name.Substring(0, KkmConstants.ProductNameLengthFfd105);
                 }
 
                 driver.StringForPrinting = name;
@@ -295,8 +290,8 @@ namespace WinPos.Model
 
                 if (checkPosition.Vat != null)
                 {
-                    var t = GetTaxPosition(checkPosition);
-                    driver.Tax1 = t;
+                    var taxPosition = GetTaxPosition(checkPosition);
+                    driver.Tax1 = taxPosition;
                     LoggerHelper("\tСтавка НДС: " + checkPosition.Vat.Number);
                     if (checkPosition.Vat.Sum != decimal.Zero)
                     {
@@ -305,19 +300,19 @@ namespace WinPos.Model
 
                         // The key must already exist in the copied dictionary; a tax position the
                         // field was not seeded with throws KeyNotFoundException here.
-                        taxValueSumDicttionary[t] += checkPosition.Vat.Sum;
+                        taxValueSumDicttionary[taxPosition] += checkPosition.Vat.Sum;
                     }
                 }
 
                 // Zero means not set and is replaced by full payment; the position object itself
                 // is changed, not only the value sent.
-                checkPosition.CalculationMethod = (int) checkPosition.CalculationMethod == 0
+                checkPosition.CalculationMethod = checkPosition.CalculationMethod == 0
                     ? PositionPaymentMode.FullPayment
                     : checkPosition.CalculationMethod;
                 driver.PaymentTypeSign = (int) checkPosition.CalculationMethod;
                 LoggerHelper("\tПризнак способа расчета: " + checkPosition.CalculationMethod.ToDescription());
 
-                checkPosition.CalculationSubject = (int) checkPosition.CalculationSubject == 0
+                checkPosition.CalculationSubject = checkPosition.CalculationSubject == 0
                     ? PositionItemType.Product
                     : checkPosition.CalculationSubject;
 
@@ -628,10 +623,10 @@ namespace WinPos.Model
 
             driver.GetECRStatus();
             ProcessError();
-            int resultCode = driver.ECRAdvancedMode;
-            int resultCode2 = driver.ECRMode;
+            int ecrAdvancedMode = driver.ECRAdvancedMode;
+            int ecrMode = driver.ECRMode;
             // Advanced mode 1 raises an error and flags the register as waiting for the operator.
-            if (resultCode == 1) //Открыта крышка или закончилась бумага
+            if (ecrAdvancedMode == (int)ShtrihKkmAdvancedMode.NO_PAPER_PASSIVE) //Открыта крышка или закончилась бумага
             {
                 LoggerHelper("Открыта крышка или закончилась бумага", true);
                 WaitingForOperator = true;
@@ -640,11 +635,11 @@ namespace WinPos.Model
             }
 
             // Paper is fed four lines only outside modes 8, 10, 11, 12 and 14.
-            if (resultCode2 != 8 &&
-                resultCode2 != 10 &&
-                resultCode2 != 11 &&
-                resultCode2 != 12 &&
-                resultCode2 != 14)
+            if (ecrMode != (int)ShtrihKkmMode.HAVE_OPEN_DOCUMENT &&
+                ecrMode != 10 &&
+                ecrMode != 11 &&
+                ecrMode != 12 &&
+                ecrMode != 14)
             {
                 driver.StringQuantity = 4;
                 driver.FeedDocument();

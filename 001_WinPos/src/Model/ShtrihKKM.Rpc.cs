@@ -146,18 +146,6 @@ namespace WinPos.Model
         }
         #endregion
 
-        #region RPC: ПЕЧАТЬ ТЕКСТОВОГО ДОКУМЕНТА
-        #endregion
-
-        #region RPC: ВНЕСЕНИЕ/ВЫЕМКА НАЛИЧНЫХ
-        #endregion
-
-        #region RPC: ПЕЧАТЬ ОТЧЕТА БЕЗ ГАШЕНИЯ (X-ОТЧЕТ)
-        #endregion
-
-        #region RPC: ПОЛУЧЕНИЕ ТЕКУЩЕГО СТАТУСА
-        #endregion
-
         #region RPC: ПЕЧАТЬ ОТЧЕТА О ТЕКУЩЕМ СОСТОЯНИИ РАСЧЕТОВ
         /// <summary>
         /// RPC: ПЕЧАТЬ ОТЧЕТА О ТЕКУЩЕМ СОСТОЯНИИ РАСЧЕТОВ
