@@ -1,6 +1,6 @@
 // Stand-in for the constants of the Atol fiscal-register driver 10 (Atol.Drivers10.Fptr), which
-// is not served here: only the names AtolKKM and AtolLogicDevice use. Values the project's code
-// writes as plain numbers keep those numbers (data type 65587, serial-number query 16, serial
+// is not served here: only the names AtolKKM and AtolLogicDevice use. Values that must match the
+// real driver keep the driver's numbers (data type 65587, serial-number query 16, serial
 // number 65559, ports COM 0 and USB 1, the setting names); receipt types are the Intent values.
 // The other values are this stand-in's own.
 namespace Atol.Drivers10.Fptr

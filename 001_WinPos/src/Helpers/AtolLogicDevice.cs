@@ -27,33 +27,33 @@ namespace WinPos.Helpers
                 {
                     // Only the text after the first '=' is kept; any value that itself contains
                     // '=' is cut off.
-                    var deviceName_serial = settigsList[i].Split('=');
-                    atolLogicDevice.DeviceName = deviceName_serial[1];
-                    if (deviceName_serial[1] != "Без названия")
+                    var deviceNameSetting = settigsList[i].Split('=');
+                    atolLogicDevice.DeviceName = deviceNameSetting[1];
+                    if (deviceNameSetting[1] != "Без названия")
                     {
-                        var deviceName_SerialNumber = deviceName_serial[1].Split(',');
+                        var nameAndSerial = deviceNameSetting[1].Split(',');
                         // Expects "name, Xserial": the part after the first comma is trimmed, then
                         // its first character is dropped. With no comma, indexing throws
                         // IndexOutOfRangeException.
-                        atolLogicDevice.SerialNumber = deviceName_SerialNumber[1].Trim().Substring(1);
+                        atolLogicDevice.SerialNumber = nameAndSerial[1].Trim().Substring(1);
                     }
                 }
                 // Matching is by prefix, so a key such as "ModelName" would also be parsed here,
                 // and int.Parse throws on a non-numeric value.
                 if (settigsList[i].TrimStart().StartsWith("Model"))
                 {
-                    var model_model = settigsList[i].Split('=');
-                    atolLogicDevice.Model = int.Parse(model_model[1]);
+                    var modelSetting = settigsList[i].Split('=');
+                    atolLogicDevice.Model = int.Parse(modelSetting[1]);
                 }
                 if (settigsList[i].TrimStart().StartsWith("PortNumber"))
                 {
-                    var portnumber_portnumber = settigsList[i].Split('=');
-                    atolLogicDevice.PortNumber = int.Parse(portnumber_portnumber[1]);
+                    var portNumberSetting = settigsList[i].Split('=');
+                    atolLogicDevice.PortNumber = int.Parse(portNumberSetting[1]);
                 }
                 if (settigsList[i].TrimStart().StartsWith("BaudRate"))
                 {
-                    var baudrate_baudrate = settigsList[i].Split('=');
-                    atolLogicDevice.BaudRate = int.Parse(baudrate_baudrate[1]);
+                    var baudRateSetting = settigsList[i].Split('=');
+                    atolLogicDevice.BaudRate = int.Parse(baudRateSetting[1]);
                 }
             }
             return atolLogicDevice;
@@ -66,38 +66,38 @@ namespace WinPos.Helpers
         public static void GetDriverLogicDeviceSettings(string modelName, string port, ref string deviceSettingsDB, ref string serialNemberDB)
         {
             // Запрашиваем на устройстве его серийный номер
-            IFptr FFF = new Fptr();
+            IFptr fptr = new Fptr();
 
             // An unknown model name gives -1, and that value is passed on to the driver as it is.
-            FFF.setSingleSetting("Model", DeviceModelHelper.GetDeviceModel(modelName).ToString());
+            fptr.setSingleSetting(Constants.LIBFPTR_SETTING_MODEL, DeviceModelHelper.GetDeviceModel(modelName).ToString());
 
             // USB
             if (port.StartsWith("USB"))
             {
-                FFF.setSingleSetting("Port", 1.ToString());
+                fptr.setSingleSetting(Constants.LIBFPTR_SETTING_PORT, Constants.LIBFPTR_PORT_USB.ToString());
             }
             if (port.StartsWith("COM"))
             {
-                FFF.setSingleSetting("Port", 0.ToString());
-                FFF.setSingleSetting("ComFile", port);
+                fptr.setSingleSetting(Constants.LIBFPTR_SETTING_PORT, Constants.LIBFPTR_PORT_COM.ToString());
+                fptr.setSingleSetting(Constants.LIBFPTR_SETTING_COM_FILE, port);
             }
 
             // The settings must be applied before open; the driver is closed and destroyed even
             // when open or the query throws.
-            FFF.applySingleSettings();
+            fptr.applySingleSettings();
             try
             {
-                FFF.open();
-                deviceSettingsDB = FFF.getSettings();
+                fptr.open();
+                deviceSettingsDB = fptr.getSettings();
 
-                FFF.setParam(65587, 16);
-                FFF.queryData();
-                serialNemberDB = FFF.getParamString(65559);
+                fptr.setParam(Constants.LIBFPTR_PARAM_DATA_TYPE, Constants.LIBFPTR_DT_SERIAL_NUMBER);
+                fptr.queryData();
+                serialNemberDB = fptr.getParamString(Constants.LIBFPTR_PARAM_SERIAL_NUMBER);
             }
             finally
             {
-                FFF.close();
-                FFF.destroy();
+                fptr.close();
+                fptr.destroy();
             }
         }
     }

@@ -452,7 +452,7 @@ namespace WinPos.Model
             // Kept for GetProcessingKMResult; each request overwrites the previous one. A code
             // that was not sent to the server has to be handed over later.
             processingKMResult.GUID = requestKM.GUID;
-            processingKMResult.Result = validationResult == 15;
+            processingKMResult.Result = validationResult == KMStatusInfo.Ok;
             processingKMResult.ResultCode = (int)validationResult;
             processingKMResult.StatusInfo = (int)validationResult;
             processingKMResult.HandleCode = driver.getParamBool(LIBFPTR_PARAM_IS_REQUEST_SENT) ? 0 : 4;
@@ -468,7 +468,7 @@ namespace WinPos.Model
         {
             LoggerHelper("RPC: Подтвердить выбытие КМ");
             LoggerHelper("\tGUID: " + inputParams.GUID);
-            if (inputParams.ConfirmationType == ConfirmationTypeConfirm)
+            if (inputParams.ConfirmationType == ConfirmationKMType.Confirm)
             {
                 driver.acceptMarkingCode();
                 LoggerHelper("\tКМ будет реализована в составе документа о реализации маркированного товара.");

@@ -307,16 +307,16 @@ namespace WinPos.Model
         private string ParseBits(uint rawData, int count)
         {
             var bit = new BitArray(new[] { (int)rawData });
-            var strby = new List<string>();
+            var bitNumbers = new List<string>();
             for (int i = 0; i < count; i++)
             {
                 if (bit.Get(i))
                 {
-                    strby.Add(i.ToString());
+                    bitNumbers.Add(i.ToString());
                 }
             }
 
-            return string.Join(",", strby.ToArray());
+            return string.Join(",", bitNumbers.ToArray());
         }
 
         #endregion СОСТОЯНИЕ ККТ

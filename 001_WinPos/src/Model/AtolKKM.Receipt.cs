@@ -167,8 +167,7 @@ namespace WinPos.Model
                 // The discount is only printed as text; it changes neither price nor sum.
                 if (position.Discount != 0)
                 {
-                    var discountLine = DiscountLine(position.Discount);
-                    driver.setParam(LIBFPTR_PARAM_TEXT, discountLine);
+                    driver.setParam(LIBFPTR_PARAM_TEXT, DiscountLine(position.Discount));
                     driver.printText();
                     ProcessError();
                     LoggerHelper($"\tРазмер скидки: {position.Discount}");

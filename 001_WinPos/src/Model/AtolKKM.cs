@@ -22,11 +22,6 @@ namespace WinPos.Model
         /// </summary>
         private const string DriverMinVersion = "10.10.3.0";
 
-        /// <summary>
-        /// Тип подтверждения КМ из 1С: реализовать
-        /// </summary>
-        private const int ConfirmationTypeConfirm = 0;
-
         #endregion DRIVER_CONSTANTS
 
         #region PRIVATE_FIELDS
