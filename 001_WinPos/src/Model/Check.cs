@@ -722,10 +722,10 @@ namespace WinPos.Model
             {
                 selector = x => x.Total;
             }
-            decimal arg = positions?.Where(x => x.Vat.Number == taxType).Sum(selector) ?? 0m;
+            decimal taxSum = positions?.Where(x => x.Vat.Number == taxType).Sum(selector) ?? 0m;
             // A zero total comes back as null, so a rate that no position uses stays unset on the
             // Correction rather than reading 0.
-            return !(arg == new decimal()) ? new decimal?(arg) : new decimal?();
+            return taxSum != 0m ? taxSum : (decimal?)null;
         }
 
         /// <summary>
@@ -788,8 +788,7 @@ namespace WinPos.Model
 
         public string ToJson()
         {
-            string result = JsonConvert.SerializeObject(this);
-            return result;
+            return JsonConvert.SerializeObject(this);
         }
     }
 }

@@ -1,5 +1,6 @@
 using Newtonsoft.Json;
 using static WinPos.Helpers.KKMException;
+using WinPos.Model.Enum;
 
 namespace WinPos.Model
 {
@@ -90,7 +91,7 @@ namespace WinPos.Model
             {
                 // With neither contact present the method throws instead of returning, so the
                 // caller's fiscalization stops here.
-                throw KKMExceptionExtension.FromCode(-10011);
+                throw KKMExceptionExtension.FromCode((int)KkmCustomError.PhoneOrEmailNotFilled);
             }
 
             // When both are set, email wins and the phone is ignored.

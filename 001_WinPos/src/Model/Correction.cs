@@ -64,9 +64,7 @@ namespace WinPos.Model
 
         public string ToJson()
         {
-            string result = JsonConvert.SerializeObject(this);
-
-            return result;
+            return JsonConvert.SerializeObject(this);
         }
     }
 }

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
 using static WinPos.Helpers.KKMException;
+using WinPos.Model.Enum;
 
 namespace WinPos.Model
 {
@@ -82,7 +83,7 @@ namespace WinPos.Model
 		{
 			// A numeric string is kept as a code and any other string as the printed text; "11"
 			// becomes code 11 with no text, "кг" becomes text with no code.
-			if (int.TryParse(value, out var tmpV)) numberValue = tmpV;
+			if (int.TryParse(value, out var code)) numberValue = code;
 			else printValue = value;
 		}
 
@@ -99,7 +100,7 @@ namespace WinPos.Model
 			// A missing code or one absent from the table fails with -10015 rather than printing a
 			// blank unit; code 255 passes and prints an empty string.
 			if (!numberValue.HasValue || !validMeasureunits.ContainsKey(numberValue.Value))
-				throw KKMExceptionExtension.FromCode(-10015);
+				throw KKMExceptionExtension.FromCode((int)KkmCustomError.UndefinedMeasure);
 
 			return validMeasureunits[numberValue.Value];
 		}
@@ -117,7 +118,7 @@ namespace WinPos.Model
 
 			// Neither code nor text given: nothing to look up, so the same -10015 error as in
 			// GetPrintValue.
-			if (string.IsNullOrEmpty(printValue)) throw KKMExceptionExtension.FromCode(-10015);
+			if (string.IsNullOrEmpty(printValue)) throw KKMExceptionExtension.FromCode((int)KkmCustomError.UndefinedMeasure);
 
 			// A trailing dot is cut and text without a dot is lowered; "шт." becomes "шт", "КГ"
 			// becomes "кг". The table is searched ignoring case, so "Шт." and "Кбайт" match too.

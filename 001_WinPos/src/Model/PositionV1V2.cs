@@ -255,8 +255,8 @@ namespace WinPos.Model
 		/// Описание - Код кода проверки - необязательно, по умолчанию - 255
 		/// </summary>
 		[JsonProperty("planned_status", DefaultValueHandling = DefaultValueHandling.Ignore)]
-		[DefaultValue(255)]
-		public int PlannedStatus { get; set; } = 255;
+		[DefaultValue((int)PlaningMarkingStatus.ProductStatusNotChanged)]
+		public int PlannedStatus { get; set; } = (int)PlaningMarkingStatus.ProductStatusNotChanged;
 	}
 
 	/// <summary>
@@ -602,7 +602,7 @@ namespace WinPos.Model
 
 			// No marked property holds a value: the position has no marking code, and the caller
 			// gets error -10018.
-			throw Helpers.KKMException.KKMExceptionExtension.FromCode(-10018);
+			throw Helpers.KKMException.KKMExceptionExtension.FromCode((int)KkmCustomError.NotFoundMartkingCode);
 		}
 	}
 	

@@ -88,7 +88,7 @@ namespace WinPos.Model
         CustomTimer retryTimer;
 
         int fiscalDocumentNumber;
-        SheduleSettingsView v;
+        SheduleSettingsView sheduleSettingsView;
 
         private decimal? cashInOutSumm;
         private WebSocketsListener webSocketClient;
@@ -214,11 +214,11 @@ namespace WinPos.Model
 
             Printer.SessionStatusChanged += vm.OnSessionStateChanged;
             vm.SessionStatus = Printer.SessionStatus;
-            v = new SheduleSettingsView
+            sheduleSettingsView = new SheduleSettingsView
             {
                 DataContext = vm
             };
-            v.ShowDialog();
+            sheduleSettingsView.ShowDialog();
             // The dialog is closed: its view model leaves the printer's and the queue's events.
             SettingsApplied -= vm.OnSettingsAppliedEvent;
             Printer.SessionStatusChanged -= vm.OnSessionStateChanged;
@@ -758,7 +758,7 @@ namespace WinPos.Model
                                 {
                                     Id = obj.GetValue("id").Value<long>(),
                                     Mark = Mark.Error,
-                                    ErrorCode = -10014,
+                                    ErrorCode = (int)KkmCustomError.InvalidMartkingDataType,
                                     ErrorDescription = KkmCustomError.InvalidMartkingDataType.ToDescription()
                                 });
                             }
@@ -807,7 +807,7 @@ namespace WinPos.Model
             type = 0;
             // When the printer requires it, positions are reformatted before printing. Otherwise
             // the parsed check is passed through unchanged.
-            return printer.SplitPositionWhenAmountIsDifferent ? CheckFormatter.FormatPositions(check) : (object)check;
+            return printer.SplitPositionWhenAmountIsDifferent ? CheckFormatter.FormatPositions(check) : check;
         }
 
         /// <summary>
@@ -866,9 +866,9 @@ namespace WinPos.Model
                 // below then delays the next poll.
                 if (respObj.ContainsKey("error"))
                 {
-                    string error_title = ((object)respObj["error"]["title"]).ToString();
-                    string error_description = ((object)respObj["error"]["description"]).ToString();
-                    string error_code = ((object)respObj["error"]["error_code"]).ToString();
+                    string error_title = respObj["error"]["title"].ToString();
+                    string error_description = respObj["error"]["description"].ToString();
+                    string error_code = respObj["error"]["error_code"].ToString();
 
                     Error = $"{error_title}. Код ошибки: {error_code} Описание: {error_description}";
                     SetModeEvent?.Invoke(this, new ModeArgs { HaveError = true, Description = error_description });
@@ -1030,14 +1030,14 @@ namespace WinPos.Model
                 exData.ErrorDescription = null;
             }
 
-            string sw = $@"WebExseption:\r\n\t\t\t\t 
+            string logMessage = $@"WebExseption:\r\n\t\t\t\t 
                     ErrorType: {exData.ErrorType}\r\n\t\t\t\t 
                     ErrorCode: {httpCode}\r\n\t\t\t\t
                     {exData.ErrorDescription}
                     TargetUri: {(webException.Response != null && webException.Response.ResponseUri != null? webException.Response.ResponseUri.ToString() : "ResponseUri is undefined")}\r\n\t\t\t\t 
                     TargetPOS: {PosId}\r\n\t\t\t\t 
                     Message: {webException.Message}";
-            LoggerHelper(sw, true);
+            LoggerHelper(logMessage, true);
         }
 
         private void GeneralExceptionHandler(Exception ex)
