@@ -68,7 +68,7 @@ namespace WinPos.DAL
 
         public void Migrate()
         {
-            var isCommand = false;
+            var columnMissing = false;
             if (dbConnection.State != System.Data.ConnectionState.Open) Connect();
             using (var cmd = dbConnection.CreateCommand())
             {
@@ -76,9 +76,9 @@ namespace WinPos.DAL
                 var sql = "Select sql from sqlite_master where tbl_name = 'Checks' and type= 'table'";
                 cmd.CommandText = sql;
                 var reader = cmd.ExecuteReader();
-                while (reader.Read()) if (reader["sql"].ToString().IndexOf("Is1CCommand") < 0) isCommand = true;
+                while (reader.Read()) if (reader["sql"].ToString().IndexOf("Is1CCommand") < 0) columnMissing = true;
                 reader.Close();
-                if (isCommand)
+                if (columnMissing)
                 {
                     sql = "alter table Checks ADD column Is1CCommand BOOLEAN DEFAULT false;";
                     cmd.CommandText = sql;
@@ -87,7 +87,7 @@ namespace WinPos.DAL
 
                 // Resets the flag so the next check starts clean. The Settings check below reads
                 // HasRows instead of this flag; the flag is reset again before the Device check.
-                isCommand = false;
+                columnMissing = false;
 
                 //Проверка на существование таблицы Settings
                 sql = "Select sql from sqlite_master where tbl_name = 'Settings' and type= 'table'";
@@ -111,9 +111,9 @@ namespace WinPos.DAL
                 sql = "Select sql from sqlite_master where tbl_name = 'Pos' and type= 'table'";
                 cmd.CommandText = sql;
                 reader = cmd.ExecuteReader();
-                while (reader.Read()) if (reader["sql"].ToString().IndexOf("UseShedule") < 0) isCommand = true;
+                while (reader.Read()) if (reader["sql"].ToString().IndexOf("UseShedule") < 0) columnMissing = true;
                 reader.Close();
-                if (isCommand)
+                if (columnMissing)
                 {
                     sql = "alter table 'Pos' ADD column 'UseShedule' BOOLEAN DEFAULT false;";
                     cmd.CommandText = sql;
@@ -123,15 +123,15 @@ namespace WinPos.DAL
                     cmd.ExecuteNonQuery();
                 }
 
-                isCommand = false;
+                columnMissing = false;
 
                 //Проверка на существование столбца SerialNumber в таблице Device
                 sql = "Select sql from sqlite_master where tbl_name = 'Device' and type= 'table'";
                 cmd.CommandText = sql;
                 reader = cmd.ExecuteReader();
-                while (reader.Read()) if (reader["sql"].ToString().IndexOf("SerialNumber") < 0) isCommand = true;
+                while (reader.Read()) if (reader["sql"].ToString().IndexOf("SerialNumber") < 0) columnMissing = true;
                 reader.Close();
-                if (isCommand)
+                if (columnMissing)
                 {
                     sql = "alter table Device ADD column SerialNumber TEXT(20);";
                     cmd.CommandText = sql;
@@ -145,15 +145,15 @@ namespace WinPos.DAL
                     UpdatePrinterDeviceSettingsAndSerialNumber();
                 }
 
-                isCommand = false;
+                columnMissing = false;
 
                 //Проверка на существование столбца Response в таблице Checks
                 sql = "Select sql from sqlite_master where tbl_name = 'Checks' and type= 'table'";
                 cmd.CommandText = sql;
                 reader = cmd.ExecuteReader();
-                while (reader.Read()) if (reader["sql"].ToString().IndexOf("Response") < 0) isCommand = true;
+                while (reader.Read()) if (reader["sql"].ToString().IndexOf("Response") < 0) columnMissing = true;
                 reader.Close();
-                if (isCommand)
+                if (columnMissing)
                 {
                     sql = "alter table Checks ADD column Response TEXT;";
                     cmd.CommandText = sql;
@@ -190,10 +190,10 @@ namespace WinPos.DAL
                 sql = "Select sql from sqlite_master where tbl_name = 'Pos' and type = 'table'";
                 cmd.CommandText = sql;
                 reader = cmd.ExecuteReader();
-                isCommand = false;
-                while (reader.Read()) if (reader["sql"].ToString().IndexOf("Cashier") < 0) isCommand = true;
+                columnMissing = false;
+                while (reader.Read()) if (reader["sql"].ToString().IndexOf("Cashier") < 0) columnMissing = true;
                 reader.Close();
-                if (isCommand)
+                if (columnMissing)
                 {
                     sql = "alter table Pos ADD column Cashier TEXT(128);";
                     cmd.CommandText = sql;
@@ -204,10 +204,10 @@ namespace WinPos.DAL
                 sql = "Select sql from sqlite_master where tbl_name = 'Pos' and type = 'table'";
                 cmd.CommandText = sql;
                 reader = cmd.ExecuteReader();
-                isCommand = false;
-                while (reader.Read()) if (reader["sql"].ToString().IndexOf("ShiftIsOpenFrom1C") < 0) isCommand = true;
+                columnMissing = false;
+                while (reader.Read()) if (reader["sql"].ToString().IndexOf("ShiftIsOpenFrom1C") < 0) columnMissing = true;
                 reader.Close();
-                if (isCommand)
+                if (columnMissing)
                 {
                     sql = "alter table Pos ADD column ShiftIsOpenFrom1C BOOLEAN DEFAULT false;";
                     cmd.CommandText = sql;
@@ -226,8 +226,6 @@ namespace WinPos.DAL
                 if (!containsServerRequestTimeoutParam)
                 {
                     // The default is "0", while countCheckToCloseShift below defaults to "6500".
-                    // Only the written values are known here; the meaning of a zero timeout is not
-                    // shown.
                     SaveParamether("serverRequestTimeout", "0");
                 }
 
@@ -235,10 +233,10 @@ namespace WinPos.DAL
                 sql = "Select sql from sqlite_master where tbl_name = 'Pos' and type = 'table'";
                 cmd.CommandText = sql;
                 reader = cmd.ExecuteReader();
-                isCommand = false;
-                while (reader.Read()) if (reader["sql"].ToString().IndexOf("Department") < 0) isCommand = true;
+                columnMissing = false;
+                while (reader.Read()) if (reader["sql"].ToString().IndexOf("Department") < 0) columnMissing = true;
                 reader.Close();
-                if (isCommand)
+                if (columnMissing)
                 {
                     sql = "alter table Pos ADD column Department INTEGER;";
                     cmd.CommandText = sql;
@@ -302,9 +300,7 @@ namespace WinPos.DAL
                 // only when the current mode differs. The comparison ignores case.
                 sql = "PRAGMA journal_mode;";
                 cmd.CommandText = sql;
-                var scalar = cmd.ExecuteScalar();
-                string scalarValue = scalar.ToString();
-                if (!scalarValue
+                if (!cmd.ExecuteScalar().ToString()
                     .ToLower().Equals("wal"))
                 {
                     sql = "PRAGMA journal_mode=WAL;";
@@ -435,9 +431,8 @@ namespace WinPos.DAL
 
         public void DeleteCheck(List<long> itemsToDelete)
         {
-            foreach (var idToDeleteLong in itemsToDelete)
+            foreach (var idToDelete in itemsToDelete)
             {
-                var idToDelete = idToDeleteLong;
                 // Each id is deleted separately, so one failing id is logged and the remaining ids
                 // are still processed.
                 try
@@ -499,7 +494,7 @@ namespace WinPos.DAL
         private string ReadTask(SQLiteCommand sqlCommand)
         {
             string checkData = null;
-            long? llCheckId = null;
+            long? checkId = null;
             using (var reader = sqlCommand.ExecuteReader())
             {
                 // Returns null with no status change when nothing matches. Callers treat null as
@@ -510,13 +505,13 @@ namespace WinPos.DAL
                 while (reader.Read())
                 {
                     checkData = reader["Command"].ToString();
-                    llCheckId = long.Parse(reader["Id"].ToString());
+                    checkId = long.Parse(reader["Id"].ToString());
                 }
             }
 
             // Marks the chosen row as Print on the same command object after the reader is closed.
             // Update resets the command, so the select text and parameters are not reused.
-            Update(Mark.Print, llCheckId.Value, sqlCommand);
+            Update(Mark.Print, checkId.Value, sqlCommand);
             return checkData;
         }
 
@@ -622,13 +617,13 @@ namespace WinPos.DAL
                             // shows a message box.
                             switch (int.Parse(reader["Type"].ToString()))
                             {
-                                case 1:
+                                case (int)KkmTypeEnum.ATOL:
                                     printer = new AtolKKM(reader["DeviceSettings"].ToString(), cashierInfo, shiftIsOpenFrom1C);
                                     break;
-                                case 2:
+                                case (int)KkmTypeEnum.SHTRIH:
                                     printer = new ShtrihKKM(reader["DeviceSettings"].ToString(), cashierInfo, shiftIsOpenFrom1C);
                                     break;
-                                case 3:
+                                case (int)KkmTypeEnum.DRAVANO:
                                     printer = new DravaNoKKM(reader["DeviceSettings"].ToString(), cashierInfo, shiftIsOpenFrom1C);
                                     break;
                             }
@@ -661,12 +656,11 @@ namespace WinPos.DAL
                             var secKey = reader["SecKey"].ToString();
                             var userDefinedName = reader["FriendName"].ToString();
                             var serialNumber = reader["SerialNumber"].ToString();
-                            var isSchedule = useShedule;
                             // CloseTime is parsed only when the schedule is on. A NULL or "NULL"
                             // text value with the schedule on makes Convert throw, and the queue
                             // is skipped.
                             DateTime? closeTime = useShedule ? Convert.ToDateTime(reader["CloseTime"].ToString()) : (DateTime?)null;
-                            queue = new Queue(posId, secKey, userDefinedName, serialNumber, isSchedule, closeTime) { Printer = printer };
+                            queue = new Queue(posId, secKey, userDefinedName, serialNumber, useShedule, closeTime) { Printer = printer };
                             collection.Add(queue);
                         }
                         catch (KKMException e)
@@ -845,14 +839,14 @@ namespace WinPos.DAL
             }
         }
 
-        public void SaveCashier(string posId, Cashier сashierInfo)
+        public void SaveCashier(string posId, Cashier cashierInfo)
         {
             if (dbConnection.State != System.Data.ConnectionState.Open) Connect();
             using (var cmd = dbConnection.CreateCommand())
             {
                 cmd.CommandText = "UPDATE Pos set Cashier = @cashierData where PosId=@posId";
                 // A null cashier clears the column to SQL NULL. ResetCashier relies on this.
-                cmd.Parameters.AddWithValue("@cashierData", сashierInfo != null ? JsonConvert.SerializeObject(сashierInfo) : null);
+                cmd.Parameters.AddWithValue("@cashierData", cashierInfo != null ? JsonConvert.SerializeObject(cashierInfo) : null);
                 cmd.Parameters.AddWithValue("@posId", posId);
                 cmd.Prepare();
                 cmd.ExecuteNonQuery();
@@ -883,15 +877,15 @@ namespace WinPos.DAL
                         {
                             // Only types 1 to 3 have a driver lookup. Other types are still queued
                             // and written back with their current values unchanged.
-                            if (int.Parse(reader["Type"].ToString()) == 1)
+                            if (int.Parse(reader["Type"].ToString()) == (int)KkmTypeEnum.ATOL)
                             {
                                 AtolLogicDevice.GetDriverLogicDeviceSettings(reader["ModelName"].ToString(), reader["Port"].ToString(), ref deviceSettings, ref serialNumber);
                             }
-                            if (int.Parse(reader["Type"].ToString()) == 2)
+                            if (int.Parse(reader["Type"].ToString()) == (int)KkmTypeEnum.SHTRIH)
                             {
                                 ShtrihLogicDevice.GetDriverLogicDeviceSettings(ref deviceSettings, ref serialNumber);
                             }
-                            if (int.Parse(reader["Type"].ToString()) == 3)
+                            if (int.Parse(reader["Type"].ToString()) == (int)KkmTypeEnum.DRAVANO)
                             {
                                 DravaNoLogicDevice.GetDriverLogicDeviceSettings(ref deviceSettings, ref serialNumber);
                             }

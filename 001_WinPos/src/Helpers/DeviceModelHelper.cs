@@ -101,8 +101,7 @@ namespace WinPos.Helpers
             {
                 // First throws InvalidOperationException when nothing matches, and the catch turns
                 // that into the fallback value.
-                var find = devices.Where(x => x.Key == model).First();
-                return find.Value;
+                return devices.Where(x => x.Key == model).First().Value;
             }
             catch (InvalidOperationException)
             {
@@ -117,8 +116,7 @@ namespace WinPos.Helpers
         {
             try
             {
-                var find = devices.Where(x => x.Value == model).First();
-                return find.Key;
+                return devices.Where(x => x.Value == model).First().Key;
             }
             catch (InvalidOperationException)
             {

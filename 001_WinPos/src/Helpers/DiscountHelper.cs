@@ -15,8 +15,7 @@ namespace WinPos.Helpers
             decimal discount = Math.Abs(total - (price * quantity)) / quantity * 100;
             // 50/100*100 = 50, truncated gives 50, divided by 100 gives 0.50; the sign is always
             // lost because of Abs.
-            var discountValue = decimal.Truncate(discount / 100 * 100) / 100;
-            return discountValue;
+            return decimal.Truncate(discount / 100 * 100) / 100;
         }
     }
 }

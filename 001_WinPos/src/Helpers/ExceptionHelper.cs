@@ -39,10 +39,9 @@ namespace WinPos.Helpers
         {
             public static KKMException FromCode(int code)
             {
-                // Enum.ToObject accepts codes that are not defined, so an unknown code still
+                // The cast accepts codes that are not defined, so an unknown code still
                 // builds an exception and its description depends on ToDescription.
-                var e = (KkmCustomError)Enum.ToObject(typeof(KkmCustomError), code);
-                return new KKMException(code, e.ToDescription());
+                return new KKMException(code, ((KkmCustomError)code).ToDescription());
             }
         }
     }

@@ -151,9 +151,7 @@ namespace WinPos.Helpers
             {
                 throw new Exception("Сервер вернул пустой результат");
             }
-            var jobject = JObject.Parse(stringResponse);
-            var urlObject = jobject["url"];
-            return urlObject.ToString();
+            return JObject.Parse(stringResponse)["url"].ToString();
         }
     }
 }

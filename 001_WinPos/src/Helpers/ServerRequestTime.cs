@@ -12,14 +12,13 @@ namespace WinPos.Helpers
         public const int MinimalRequestTime = 5;
         public const int DefaultRequestTime = 30;
         /// <summary>
-        /// Keys are timeouts in seconds; 30 and 5 match the default and minimal constants, so
-        /// change them together.
+        /// Keys are timeouts in seconds.
         /// </summary>
         public static readonly Dictionary<int, string> AvailibleOptions = new Dictionary<int, string>()
         {
-            {30, "Стандартная"},
+            {DefaultRequestTime, "Стандартная"},
             {15, "Увеличенная"},
-            {5, "Максимальная"}
+            {MinimalRequestTime, "Максимальная"}
         };
     }
 }

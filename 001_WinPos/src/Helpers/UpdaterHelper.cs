@@ -64,7 +64,7 @@ namespace WinPos.Helpers
 
             try
             {
-                var json_obj = JToken.Parse(args.RemoteData);
+                JToken.Parse(args.RemoteData);
                 json = JsonConvert.DeserializeObject(args.RemoteData);
             }
             catch (Exception error)

@@ -341,9 +341,9 @@ namespace WinPos.RpcService
         {
             var command = BuildCommand(taskId, Reflection.GetCurrentMethod());
 
-            var check1C_Package = Newtonsoft.Json.JsonConvert.DeserializeObject<System.Collections.Generic.List<Model.Entities.PrintPosition1C>>(document);
+            var printPositions = Newtonsoft.Json.JsonConvert.DeserializeObject<System.Collections.Generic.List<Model.Entities.PrintPosition1C>>(document);
 
-            var check = RPCCheckConverter.ConvertCheck(taskId, check1C_Package);
+            var check = RPCCheckConverter.ConvertCheck(taskId, printPositions);
 
             command.Data = Newtonsoft.Json.JsonConvert.SerializeObject(check);
             RpcCommand?.Invoke(this, new RpcCommandEvent() { TargetPos = deviceID, Command = command });
